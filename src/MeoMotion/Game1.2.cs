@@ -358,7 +358,7 @@ namespace MeoMotion
                             reset_clicks();
                         }
                         text.Size = 0.5f;
-                        text.Color = new Color(0, 150, 40, (byte)150);
+                        text.Color = new Color(0, 150, 40, 150);
                         text.DrawText(10, (int)(s_height - 110), "(hold Ctrl + Mouse: select group)");
                         text.DrawText(10, (int)(s_height - 90), "(hold space to pan) [ ALT-Space resets ]");
                         text.Size = 0.6f;
@@ -1802,7 +1802,9 @@ namespace MeoMotion
                             reset_clicks();
                         }
                     }
-                    else
+                    // The start screen has no earlier action; it keeps its two prompts instead
+                    // of opening the sheet dialog at once.
+                    else if (last_action != intype.none)
                     {
                         input_action = intype.load_sheet;
                         reset_clicks();
@@ -1877,7 +1879,7 @@ namespace MeoMotion
                     {
                         text.SaveStates();
                         text.Size = 0.5f;
-                        text.Color = new Color(0, 150, 50, (byte)150);
+                        text.Color = new Color(0, 150, 50, 150);
                         text.DrawCenteredText(0, 30, "(Hold Space To Pan With Mouse)");
                         if (pan_offset != Vector2.Zero)
                             text.DrawCenteredText(0, 50, "Pan Pos: " + pan_offset);
@@ -2525,7 +2527,7 @@ namespace MeoMotion
             // Drawing now switches from renderTarget to the back buffer and copies the finished
             // frame across opaquely.
             graphics.GraphicsDevice.SetRenderTarget(null);
-            graphics.GraphicsDevice.Clear(Color.TransparentBlack);
+            graphics.GraphicsDevice.Clear(Color.Transparent);
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null);
             spriteBatch.Draw(renderTarget, new Rectangle(0, 0, s_width, s_height), Color.White);
             if (magnify)

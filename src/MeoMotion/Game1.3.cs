@@ -8,9 +8,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
-using System.Windows.Forms;
 
-using Application = System.Windows.Forms.Application;
 
 
 namespace MeoMotion
