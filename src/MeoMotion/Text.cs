@@ -19,7 +19,8 @@ namespace MeoMotion
         public float Size = 0.76f;
         public bool dark_border;
         public bool center_input;
-        // Set by a click-text that took the click; the game clears it each frame.
+        // Set while the mouse is over a click-text (and by reset_clicks); the game's next Update
+        // reads and clears it, so a click on a click-text is not also taken by the editing modes.
         public bool was_over_click_text;
 
         QuadBatch batch;
@@ -131,6 +132,7 @@ namespace MeoMotion
             bool over = box.Contains(mx, my);
             if (over == true)
             {
+                was_over_click_text = true;
                 // Lighter and outlined, so the hover shows on light and dark backgrounds alike.
                 Color light = Color.Lerp(Color, Color.White, 0.5f);
                 light.A = 255;
@@ -141,7 +143,6 @@ namespace MeoMotion
 
             if (over == true && click == true)
             {
-                was_over_click_text = true;
                 return true;
             }
             return false;
