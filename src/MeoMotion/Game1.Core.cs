@@ -261,16 +261,17 @@ namespace MeoMotion
         }
 
         /// <summary>
-        /// Outline of a sheet-space rectangle, drawn 20 px down like the sheet and panned.
+        /// Outline of a sheet-space rectangle, drawn 20 px down like the sheet and panned. Its
+        /// lines are plain white, as the box modes draw it in the sheet's batch.
         /// </summary>
         internal void DrawRect(Rectangle rect, Color color, bool pan)
         {
             Vector2 o = new Vector2(rect.X, rect.Y + 20);
             if (pan == true) { o += pan_offset; }
-            batch.DrawLine(pixel, o, o + new Vector2(rect.Width, 0), color, 1);
-            batch.DrawLine(pixel, o + new Vector2(rect.Width, 0), o + new Vector2(rect.Width, rect.Height), color, 1);
-            batch.DrawLine(pixel, o + new Vector2(rect.Width, rect.Height), o + new Vector2(0, rect.Height), color, 1);
-            batch.DrawLine(pixel, o + new Vector2(0, rect.Height), o, color, 1);
+            batch.DrawLine(o, o + new Vector2(rect.Width, 0), color, 1);
+            batch.DrawLine(o + new Vector2(rect.Width, 0), o + new Vector2(rect.Width, rect.Height), color, 1);
+            batch.DrawLine(o + new Vector2(rect.Width, rect.Height), o + new Vector2(0, rect.Height), color, 1);
+            batch.DrawLine(o + new Vector2(0, rect.Height), o, color, 1);
         }
     }
 }

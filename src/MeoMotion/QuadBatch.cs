@@ -18,6 +18,8 @@ namespace MeoMotion
         SpriteBatch sprite_batch;
         BasicEffect effect;
         VertexPositionColorTexture[] verts = new VertexPositionColorTexture[6];
+        // A white pixel of its own, so plain lines show whatever texture Begin was given.
+        Texture2D white;
 
         Texture2D tex;
         BlendState blend;
@@ -33,6 +35,8 @@ namespace MeoMotion
             effect.TextureEnabled = true;
             effect.VertexColorEnabled = true;
             effect.LightingEnabled = false;
+            white = new Texture2D(device, 1, 1);
+            white.SetData(new Color[] { Color.White });
         }
 
         public void Begin(Texture2D tex, BlendState blend)
@@ -94,6 +98,13 @@ namespace MeoMotion
             float rot = (float)Math.Atan2(d.Y, d.X);
             Vector2 scale = new Vector2(d.Length() / src.Width, width / src.Height);
             sprite_batch.Draw(tex, a, src, color, rot, new Vector2(0, src.Height / 2.0f), scale, SpriteEffects.None, 0);
+        }
+
+        public void DrawLine(Vector2 a, Vector2 b, Color color, float width)
+        {
+            Vector2 d = b - a;
+            float rot = (float)Math.Atan2(d.Y, d.X);
+            sprite_batch.Draw(white, a, null, color, rot, new Vector2(0, 0.5f), new Vector2(d.Length(), width), SpriteEffects.None, 0);
         }
 
         // v1..v4 are the top-left, top-right, bottom-right and bottom-left corners, relative to
