@@ -2158,7 +2158,7 @@ namespace MeoMotion
                         text.Size = 0.5f;
                         text.Color = Color.BurlyWood;
                         text.DrawText(s_width - 500, 10, "Hold M = move only");
-                        text.DrawText(s_width - 500, 30, "Alt+P = reset pos");
+                        text.DrawText(s_width - 500, 30, "Alt+Q = reset pos");
                         text.DrawText(s_width - 500, 50, "Alt+R = reset rot");
                         text.DrawText(s_width - 500, 70, "Alt+S = reset size");
                         text.DrawText(s_width - 500, 90, "Shift+R-mouse = scale evenly");

@@ -315,13 +315,14 @@ namespace MeoMotion
         /// </summary>
         internal void StoreKeyInfo(int slot)
         {
-            do
+            // Only slots not yet there are added; a do-while here grew the lists on every store.
+            while (key_store.Count <= slot)
             {
                 key_store.Add(null);
                 order_store.Add(null);
                 name_store.Add("");
                 loop_store.Add(true);
-            } while (key_store.Count <= slot);
+            }
             key_store[slot] = (Key[,])keys.Clone();
             order_store[slot] = (int[,])DrawOrder.Clone();
             name_store[slot] = animation_name;
@@ -353,9 +354,362 @@ namespace MeoMotion
             UpdateAnimation();
         }
 
-        internal void ScaleChildren(int part, Vector2 scale) { throw new NotImplementedException(); }
-        internal void DrawAnimatedCharacter(bool pan) { throw new NotImplementedException(); }
-        internal void DrawTimeLine() { throw new NotImplementedException(); }
-        internal void DrawToolsMenu() { throw new NotImplementedException(); }
+        /// <summary>
+        /// Scaling with children: the new scale goes to every child and on down the chain, and
+        /// scale_pos records it so each child's own children sit as far out as it reaches.
+        /// Locked scales stay as they are.
+        /// </summary>
+        internal void ScaleChildren(int part, Vector2 scale)
+        {
+            if (lock_scales == true) { return; }
+            Part p = parts[part];
+            for (int c = 0; c < p.num_children; c++)
+            {
+                int k = p.child_list[c];
+                // A root given a parent would close a loop; the chain stops there.
+                if (k == root_select) { continue; }
+                pose[k].scale = scale;
+                pose[k].scale_pos = scale;
+                ScaleChildren(k, scale);
+            }
+        }
+
+        // The Tools list of the animation editor is open; its rectangle keeps clicks on it from
+        // grabbing a part underneath.
+        internal bool tools_open;
+        internal Rectangle tools_list_rect;
+
+        /// <summary>
+        /// Draws the solved character in draw order, the parts left out of the bones excepted,
+        /// and finds the part under the mouse. In the animation editor a left press on it starts
+        /// a rotation, or a move while M is held.
+        /// </summary>
+        internal void DrawAnimatedCharacter(bool pan)
+        {
+            // swap_parts draws without solving first.
+            UpdateAnimation();
+            Vector2 origin = screen_center;
+            if (pan == true) { origin += pan_offset; }
+            Vector2 m = mosV - origin;
+            int f = keyControl.current_key;
+            int hit = -1;
+            int slot = 0;
+            do
+            {
+                int i = drawOrder[slot];
+                if (bone_order.Contains(i) == true)
+                {
+                    Part p = parts[i];
+                    Rectangle src = p.rect;
+                    // A swap holds from its key on, like the pose of that key.
+                    int kf = f;
+                    while (kf > 0 && keys[i, kf].is_active == false) { kf--; }
+                    if (keys[i, kf].is_active == true && keys[i, kf].part_swap >= 0) { src = parts[keys[i, kf].part_swap].rect; }
+                    Color col = new Color(pose[i].red, pose[i].green, pose[i].blue, pose[i].alpha);
+                    if (p.additive == true)
+                    {
+                        batch.End();
+                        batch.Begin(sheetTex, BlendState.Additive);
+                        batch.DrawTransformedVertices(src, origin, p.v1, p.v2, p.v3, p.v4, col, SpriteEffects.None);
+                        batch.End();
+                        batch.Begin(sheetTex, BLEND_TYPE);
+                    }
+                    else
+                    {
+                        batch.DrawTransformedVertices(src, origin, p.v1, p.v2, p.v3, p.v4, col, SpriteEffects.None);
+                    }
+                    // Later slots are drawn over earlier ones, so the last hit is the topmost.
+                    if (InTriangle(m, p.v1, p.v2, p.v3) == true || InTriangle(m, p.v1, p.v3, p.v4) == true) { hit = i; }
+                }
+                slot++;
+            } while (slot < cnt);
+
+            // The menu bar, the timeline strip and the open Tools list are not part of the
+            // character; an isolated part counts as hovered wherever the mouse is.
+            if (mosV.Y < 20 || mosV.Y >= s_height - 100 || (tools_open == true && tools_list_rect.Contains(mosV) == true)) { hit = -1; }
+            if (isolated_part >= 0) { hit = isolated_part; }
+            // A part being turned, moved or scaled stays hovered when the mouse leaves it.
+            if (selected >= 0) { hit = selected; }
+            else if (mov_selected >= 0) { hit = mov_selected; }
+            else if (scale_select >= 0) { hit = scale_select; }
+            hovering_over = hit;
+
+            if (input_action != intype.animation_editor || hovering_over < 0 || leftClick == false) { return; }
+            if (mosV.Y < 20 || mosV.Y >= s_height - 100 || selected >= 0 || mov_selected >= 0) { return; }
+            if (move_only == true)
+            {
+                mov_selected = hovering_over;
+                start_mos = msV;
+                old_off = pose[hovering_over].offset;
+            }
+            else
+            {
+                selected = hovering_over;
+                original_angle = pose[selected].rot;
+                adding_angle = 0;
+                // The same mouse angle as Update measures, so the first drag step is small.
+                Vector2 p2 = msV - (parts[selected].final_pivot + screen_center);
+                old_angle = (float)-Math.Atan2(p2.Y, p2.X);
+                if (old_angle < 0) { old_angle += MathHelper.TwoPi; }
+            }
+        }
+
+        // Inside or on the edge of triangle a b c; a triangle squashed flat (scale 0) holds nothing.
+        static bool InTriangle(Vector2 p, Vector2 a, Vector2 b, Vector2 c)
+        {
+            float d1 = Cross(b - a, p - a);
+            float d2 = Cross(c - b, p - b);
+            float d3 = Cross(a - c, p - c);
+            bool neg = d1 < 0 || d2 < 0 || d3 < 0;
+            bool pos = d1 > 0 || d2 > 0 || d3 > 0;
+            return (neg && pos) == false && (neg || pos) == true;
+        }
+
+        static float Cross(Vector2 u, Vector2 v)
+        {
+            return u.X * v.Y - u.Y * v.X;
+        }
+
+        // A frame holds a key of the current animation; every part is keyed at once, so the
+        // root's keys stand for all.
+        internal bool IsKey(int frame)
+        {
+            return keys[root_select >= 0 ? root_select : 0, frame].is_active;
+        }
+
+        /// <summary>
+        /// The timeline with its key marks, the play, add and remove buttons, the alpha slider,
+        /// moving keys by right drag and the animation slot with its name.
+        /// </summary>
+        internal void DrawTimeLine()
+        {
+            KeyControl kc = keyControl;
+            if (kc.is_key == null) { kc.is_key = IsKey; }
+            Rectangle bar = kc.timeline_bar;
+            batch.FillRect(pixel, bar, new Color(30, 30, 30, 200));
+            for (int t = 0; t <= KeyControl.LAST_KEY; t += 100)
+            {
+                batch.FillRect(pixel, new Rectangle(kc.KeyToX(t), bar.Bottom - 8, 1, 8), Color.Gray);
+            }
+            for (int f = 0; f < MAX_KEYS; f++)
+            {
+                if (IsKey(f) == true)
+                {
+                    batch.FillRect(pixel, new Rectangle(kc.KeyToX(f) - 1, bar.Y + 4, 3, bar.Height - 8), f == move_key ? Color.Orange : Color.Yellow);
+                }
+            }
+            batch.FillRect(pixel, new Rectangle(kc.KeyToX(kc.current_key), bar.Y, 1, bar.Height), Color.Red);
+
+            // Right drag on a key mark moves that key; with Shift on letting go it is copied.
+            if (move_key < 0 && inp.RightMouseClick() == true && bar.Contains(ms.X, ms.Y) == true)
+            {
+                int best = 4;
+                for (int f = 0; f < MAX_KEYS; f++)
+                {
+                    int d = Math.Abs(kc.KeyToX(f) - ms.X);
+                    if (IsKey(f) == true && d < best) { best = d; move_key = f; }
+                }
+            }
+            if (move_key >= 0)
+            {
+                int to = kc.XToKey(ms.X);
+                if (inp.RightMouseDown() == true)
+                {
+                    batch.FillRect(pixel, new Rectangle(kc.KeyToX(to) - 1, bar.Y, 3, bar.Height), Color.Orange);
+                }
+                else
+                {
+                    bool copy = inp.ShiftDown();
+                    if (move_key == 0 && copy == false && to != 0)
+                    {
+                        // Every animation starts at key 0, so it can be copied but not moved.
+                        show_error = "Key 0 stays: Shift + right drag copies it";
+                        error_show = 120;
+                    }
+                    else if (to != move_key)
+                    {
+                        StoreOldKey(move_key);
+                        StoreOldKey(to);
+                        StoreKeyEdit(2);
+                        for (int i = 0; i < cnt; i++)
+                        {
+                            keys[i, to] = keys[i, move_key];
+                            DrawOrder[i, to] = DrawOrder[i, move_key];
+                            if (copy == false) { keys[i, move_key].is_active = false; }
+                        }
+                        kc.current_key = to;
+                        UpdateWorkingCharacter();
+                    }
+                    move_key = -1;
+                }
+            }
+
+            text.SaveStates();
+            text.Size = 0.5f;
+            text.dark_border = false;
+            // The placeholder art has no button faces, so each button is a box with a word.
+            TimeLineButton(kc.play_button, kc.playing == true ? "Stop" : "Play");
+            TimeLineButton(kc.add_button, "Add");
+            TimeLineButton(kc.remove_button, "Del");
+            Rectangle slider = kc.alpha_slider;
+            batch.FillRect(pixel, slider, new Color(30, 30, 30, 200));
+            batch.FillRect(pixel, new Rectangle(slider.X, slider.Center.Y - 1, slider.Width, 2), Color.Gray);
+            batch.FillRect(pixel, new Rectangle(kc.AlphaToX(kc.alpha_value) - 2, slider.Y + 4, 5, slider.Height - 8), Color.White);
+            batch.FillRect(pixel, new Rectangle(slider.X, slider.Y - 22, slider.Width, 20), new Color(30, 30, 30, 200));
+            text.Color = Color.White;
+            text.DrawText(slider.X + 4, slider.Y - 21, "Alpha " + (int)Math.Round(kc.alpha_value * 100) + "%");
+
+            // The animation slot: < and > store this slot and load the other; past the last
+            // slot a new one is made. Fixed places, so the buttons stay put as numbers grow.
+            int x = bar.X + 60;
+            int y = bar.Y - 44;
+            string name_text = "Name: " + animation_name;
+            batch.FillRect(pixel, new Rectangle(x - 6, y - 2, 202 + (int)batch.font.MeasureString(name_text).X, 22), new Color(30, 30, 30, 200));
+            if (animation_number > 0 && text.DrawClickText(x, y, "<", ms.X, ms.Y, mouseClick) == true)
+            {
+                SwitchAnimation(animation_number - 1);
+            }
+            text.DrawText(x + 20, y, "Animation " + (animation_number + 1) + " of " + total_animations);
+            if (text.DrawClickText(x + 160, y, ">", ms.X, ms.Y, mouseClick) == true)
+            {
+                SwitchAnimation(animation_number + 1);
+            }
+            text.Color = Color.Yellow;
+            if (text.DrawClickText(x + 190, y, name_text, ms.X, ms.Y, mouseClick) == true)
+            {
+                input_action = intype.get_animation_name;
+                reset_clicks();
+            }
+            text.RestoreStates();
+        }
+
+        void TimeLineButton(Rectangle r, string label)
+        {
+            bool over = r.Contains(ms.X, ms.Y);
+            batch.FillRect(pixel, r, over == true ? new Color(90, 90, 90, 230) : new Color(50, 50, 50, 220));
+            float w = batch.font.MeasureString(label).X;
+            text.Color = Color.White;
+            text.DrawText(r.X + (int)(r.Width - w) / 2, r.Y + 9, label);
+        }
+
+        /// <summary>
+        /// Keeps this animation in its slot and loads slot n at key 0; its undo steps belonged
+        /// to the other animation's keys, so they go.
+        /// </summary>
+        internal void SwitchAnimation(int n)
+        {
+            StoreKeyInfo(animation_number);
+            animation_number = n;
+            if (total_animations <= n) { total_animations = n + 1; }
+            keyControl.current_key = 0;
+            ReadKeyInfo(n);
+            clear_stacks();
+            reset_clicks();
+        }
+
+        /// <summary>
+        /// The Tools button of the menu bar and its list: the modes nothing else enters and the
+        /// switches the editor reads.
+        /// </summary>
+        internal void DrawToolsMenu()
+        {
+            Rectangle button = new Rectangle(menu_rect.Width, 0, tools_rect1.Width, tools_rect1.Height);
+            bool over = button.Contains(mosV);
+            batch.Draw(tools_rect1, new Vector2(button.X, 0), over == true || tools_open == true ? Color.White : new Color(200, 200, 200), SpriteEffects.None);
+            text.SaveStates();
+            text.Size = 0.5f;
+            text.dark_border = false;
+            text.Color = Color.Black;
+            text.DrawText(button.X + 12, 1, "Tools");
+            if (over == true && mouseClick == true)
+            {
+                tools_open = !tools_open;
+                reset_clicks();
+            }
+            bool box_ok = selected_bbox >= 0 && selected_bbox_anim < box_anims.Count && selected_bbox < box_anims[selected_bbox_anim].bboxes.Count;
+            tools_list_rect = new Rectangle(button.X, button.Bottom, 210, (box_ok == true ? 10 : 8) * 22 + 8);
+            // Like the File menu, the list closes when the mouse leaves it.
+            if (tools_open == true && over == false && tools_list_rect.Contains(mosV) == false) { tools_open = false; }
+            if (tools_open == false)
+            {
+                text.RestoreStates();
+                return;
+            }
+            batch.FillRect(pixel, tools_list_rect, new Color(40, 40, 40, 230));
+            text.Color = Color.White;
+            int x = tools_list_rect.X + 8;
+            int y = tools_list_rect.Y + 4;
+            intype next = intype.none;
+            if (ToolsEntry(x, ref y, "Set Parent") == true)
+            {
+                next = intype.set_parent;
+                isolated_part = -1;
+                i_red = -1;
+                // The parent is picked on the sheet, unpanned; picking it puts the pan back.
+                store_pan_offset = pan_offset;
+                pan_offset = Vector2.Zero;
+            }
+            if (ToolsEntry(x, ref y, "Import Background") == true)
+            {
+                next = intype.import_background;
+            }
+            if (ToolsEntry(x, ref y, "Create BBox") == true)
+            {
+                next = intype.create_bbox;
+                store_pan_offset = pan_offset;
+                // The click that chose this must not start a box.
+                transition = true;
+                box_select_rect = Rectangle.Empty;
+                box_ghost_rec = Rectangle.Empty;
+                create_box_stage = 0;
+                box_edit_mode = false;
+            }
+            if (ToolsEntry(x, ref y, "Select BBox") == true)
+            {
+                next = intype.select_bbox;
+                store_pan_offset = pan_offset;
+                box_select_stage = 0;
+                selected_bbox_anim = animation_number;
+            }
+            if (box_ok == true && ToolsEntry(x, ref y, "Edit BBox " + (selected_bbox + 1)) == true)
+            {
+                next = intype.edit_bbox;
+                store_pan_offset = pan_offset;
+                box_select_stage = 0;
+            }
+            if (box_ok == true && ToolsEntry(x, ref y, "Remove BBox " + (selected_bbox + 1)) == true)
+            {
+                next = intype.remove_bbox;
+            }
+            if (ToolsEntry(x, ref y, "Loop: " + OnOff(loop)) == true) { loop = !loop; }
+            if (ToolsEntry(x, ref y, "Key Snap: " + OnOff(keySnap)) == true) { keySnap = !keySnap; }
+            if (ToolsEntry(x, ref y, "Lock Scales: " + OnOff(lock_scales)) == true) { lock_scales = !lock_scales; }
+            if (ToolsEntry(x, ref y, "Show BBoxes: " + OnOff(show_bboxes)) == true) { show_bboxes = !show_bboxes; }
+            if (next != intype.none)
+            {
+                // Escape and cancel in those modes go back to last_action.
+                last_action = intype.animation_editor;
+                input_action = next;
+                tools_open = false;
+                selected = -1;
+                mov_selected = -1;
+                scale_select = -1;
+                hovering_over = -1;
+            }
+            text.RestoreStates();
+        }
+
+        bool ToolsEntry(int x, ref int y, string s)
+        {
+            bool clicked = text.DrawClickText(x, y, s, ms.X, ms.Y, mouseClick);
+            y += 22;
+            if (clicked == true) { reset_clicks(); }
+            return clicked;
+        }
+
+        static string OnOff(bool b)
+        {
+            return b == true ? "on" : "off";
+        }
     }
 }
