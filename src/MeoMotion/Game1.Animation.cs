@@ -388,6 +388,44 @@ namespace MeoMotion
         {
             // swap_parts draws without solving first.
             UpdateAnimation();
+            int hit = DrawSolvedCharacter(pan);
+
+            // The menu bar, the timeline strip and the open Tools list are not part of the
+            // character; an isolated part counts as hovered wherever the mouse is.
+            if (mosV.Y < 20 || mosV.Y >= s_height - 100 || (tools_open == true && tools_list_rect.Contains(mosV) == true)) { hit = -1; }
+            if (isolated_part >= 0) { hit = isolated_part; }
+            // A part being turned, moved or scaled stays hovered when the mouse leaves it.
+            if (selected >= 0) { hit = selected; }
+            else if (mov_selected >= 0) { hit = mov_selected; }
+            else if (scale_select >= 0) { hit = scale_select; }
+            hovering_over = hit;
+
+            if (input_action != intype.animation_editor || hovering_over < 0 || leftClick == false) { return; }
+            if (mosV.Y < 20 || mosV.Y >= s_height - 100 || selected >= 0 || mov_selected >= 0) { return; }
+            if (move_only == true)
+            {
+                mov_selected = hovering_over;
+                start_mos = msV;
+                old_off = pose[hovering_over].offset;
+            }
+            else
+            {
+                selected = hovering_over;
+                original_angle = pose[selected].rot;
+                adding_angle = 0;
+                // The same mouse angle as Update measures, so the first drag step is small.
+                Vector2 p2 = msV - (parts[selected].final_pivot + screen_center);
+                old_angle = (float)-Math.Atan2(p2.Y, p2.X);
+                if (old_angle < 0) { old_angle += MathHelper.TwoPi; }
+            }
+        }
+
+        /// <summary>
+        /// The solved character in draw order, the parts left out of the bones excepted;
+        /// returns the topmost part under the mouse, -1 for none. The box modes draw it too.
+        /// </summary>
+        internal int DrawSolvedCharacter(bool pan)
+        {
             Vector2 origin = screen_center;
             if (pan == true) { origin += pan_offset; }
             Vector2 m = mosV - origin;
@@ -423,35 +461,7 @@ namespace MeoMotion
                 }
                 slot++;
             } while (slot < cnt);
-
-            // The menu bar, the timeline strip and the open Tools list are not part of the
-            // character; an isolated part counts as hovered wherever the mouse is.
-            if (mosV.Y < 20 || mosV.Y >= s_height - 100 || (tools_open == true && tools_list_rect.Contains(mosV) == true)) { hit = -1; }
-            if (isolated_part >= 0) { hit = isolated_part; }
-            // A part being turned, moved or scaled stays hovered when the mouse leaves it.
-            if (selected >= 0) { hit = selected; }
-            else if (mov_selected >= 0) { hit = mov_selected; }
-            else if (scale_select >= 0) { hit = scale_select; }
-            hovering_over = hit;
-
-            if (input_action != intype.animation_editor || hovering_over < 0 || leftClick == false) { return; }
-            if (mosV.Y < 20 || mosV.Y >= s_height - 100 || selected >= 0 || mov_selected >= 0) { return; }
-            if (move_only == true)
-            {
-                mov_selected = hovering_over;
-                start_mos = msV;
-                old_off = pose[hovering_over].offset;
-            }
-            else
-            {
-                selected = hovering_over;
-                original_angle = pose[selected].rot;
-                adding_angle = 0;
-                // The same mouse angle as Update measures, so the first drag step is small.
-                Vector2 p2 = msV - (parts[selected].final_pivot + screen_center);
-                old_angle = (float)-Math.Atan2(p2.Y, p2.X);
-                if (old_angle < 0) { old_angle += MathHelper.TwoPi; }
-            }
+            return hit;
         }
 
         // Inside or on the edge of triangle a b c; a triangle squashed flat (scale 0) holds nothing.

@@ -16,22 +16,12 @@ namespace MeoMotion
         internal int picked_box_key = -1;
 
         /// <summary>
-        /// The solved character in its draw order, for the box modes, where the mouse draws
-        /// boxes and must not grab parts.
+        /// The solved character for the box modes, where the mouse draws and picks boxes, so no
+        /// part is hovered or grabbed.
         /// </summary>
         internal void DrawAnimatedCharacter_NoSelect(bool pan)
         {
-            Vector2 origin = screen_center;
-            if (pan == true) { origin += pan_offset; }
-            for (int n = 0; n < cnt; n++)
-            {
-                int i = drawOrder[n];
-                // Parts the bones leave out are not in the animation.
-                if (bone_order.Contains(i) == false) { continue; }
-                Part p = parts[i];
-                Color c = new Color(pose[i].red, pose[i].green, pose[i].blue, pose[i].alpha);
-                batch.DrawTransformedVertices(p.rect, origin, p.v1, p.v2, p.v3, p.v4, c, SpriteEffects.None);
-            }
+            DrawSolvedCharacter(pan);
         }
 
         /// <summary>
