@@ -152,12 +152,14 @@ namespace MeoMotion
             }
             batch.FillRect(pixel, new Rectangle(keyControl.KeyToX(keyControl.current_key), bar.Y - 4, 1, bar.Height + 8), Color.Yellow);
 
+            string help = "Keys of " + b.name + ": click a key to pick it, Delete removes it";
+            batch.FillRect(pixel, new Rectangle(bar.X - 10, bar.Y - 24, 76 + (int)batch.font.MeasureString(help).X, 22), new Color(30, 30, 30, 200));
             text.SaveStates();
             text.Size = 0.5f;
             text.Color = Color.LimeGreen;
-            text.dark_border = true;
+            text.dark_border = false;
             text.DrawText(bar.X - 5, bar.Y - 22, keyControl.current_key.ToString());
-            text.DrawText(bar.X + 60, bar.Y - 22, "Keys of " + b.name + ": click a key to pick it, Delete removes it");
+            text.DrawText(bar.X + 60, bar.Y - 22, help);
             text.RestoreStates();
         }
     }
