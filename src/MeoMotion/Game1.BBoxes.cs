@@ -73,16 +73,15 @@ namespace MeoMotion
             for (int i = 0; i < boxes.Count; i++)
             {
                 // The box a click would take stands out.
-                bool lit = selectable == true && i == selected_bbox && selected_bbox_anim == animation_number;
-                DrawBBox(i, pan, lit == true ? 255 : alpha);
+                bool is_selected = i == selected_bbox && selected_bbox_anim == animation_number;
+                // When selectable, the box a click would take stands out.
+                DrawBBox(boxes[i], i, pan, selectable == true && is_selected == true ? 255 : alpha, is_selected);
             }
         }
 
-        void DrawBBox(int i, bool pan, int alpha)
+        void DrawBBox(Bbox b, int i, bool pan, int alpha, bool is_selected)
         {
-            Bbox b = box_anims[animation_number].bboxes[i];
             Rectangle r = BoxRectAt(b, keyControl.current_key);
-            bool is_selected = selected_bbox == i && selected_bbox_anim == animation_number;
             if (is_selected == true)
             {
                 // Becomes the ghost when the user goes on to add or edit a key of this box.
@@ -117,7 +116,7 @@ namespace MeoMotion
         {
             Bbox b = box_anims[selected_bbox_anim].bboxes[selected_bbox];
             Rectangle bar = keyControl.timeline_bar;
-            DrawBBox(selected_bbox, pan_offset != Vector2.Zero, 255);
+            DrawBBox(b, selected_bbox, pan_offset != Vector2.Zero, 255, true);
 
             if (mouseClick == true && ms.Y >= bar.Y && ms.Y < bar.Bottom)
             {
