@@ -65,6 +65,8 @@ namespace MeoMotion
             } while (i < MAX_CHILDREN);
             keys = new Key[MAX_CHILDREN, MAX_KEYS];
             DrawOrder = new int[MAX_CHILDREN, MAX_KEYS];
+            // Key 0 holds the working order from the start: leaving arrange mode reads it back.
+            for (int n = 0; n < MAX_CHILDREN; n++) { DrawOrder[n, 0] = n; }
             key_store.Clear();
             order_store.Clear();
             name_store.Clear();
