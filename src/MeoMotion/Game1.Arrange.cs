@@ -300,10 +300,5 @@ namespace MeoMotion
             float s4 = Cross(p.v1 - p.v4, m - p.v4);
             return (s1 > 0 && s2 > 0 && s3 > 0 && s4 > 0) || (s1 < 0 && s2 < 0 && s3 < 0 && s4 < 0);
         }
-
-        private static float Cross(Vector2 a, Vector2 b)
-        {
-            return a.X * b.Y - a.Y * b.X;
-        }
     }
 }
