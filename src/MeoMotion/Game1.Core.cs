@@ -127,6 +127,9 @@ namespace MeoMotion
             graphics.PreferredBackBufferHeight = s_height;
             Content.RootDirectory = "Content";
             IsMouseVisible = true;
+            // Draw saves the old input states, so each Update needs its Draw: a fixed time step
+            // runs several Updates after a slow frame and counts one click or key press in each.
+            IsFixedTimeStep = false;
             h_width = s_width / 2;
             h_height = s_height / 2;
             screen_center = new Vector2(h_width, h_height);
