@@ -20,8 +20,13 @@ namespace MeoMotion.Tests
         internal KeyboardState keys_down;
         internal MouseState mouse;
 
+        // Every game stays reachable: a collected game's finalizer tears down SDL and GL on the
+        // finalizer thread, which crashed or hung the next test.
+        private static readonly System.Collections.Generic.List<TestGame> alive = new System.Collections.Generic.List<TestGame>();
+
         internal TestGame()
         {
+            alive.Add(this);
             RunOneFrame();
         }
 
