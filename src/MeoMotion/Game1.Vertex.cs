@@ -12,8 +12,145 @@ namespace MeoMotion
     /// </summary>
     public partial class Game1 : Game
     {
-        internal void DrawVertexAnimatedCharacter(bool pan) { throw new NotImplementedException(); }
-        internal void swap_parts(int idx) { throw new NotImplementedException(); }
-        internal void DrawColorPicker() { throw new NotImplementedException(); }
+        // Half the size of a corner handle; a press this close to a corner grabs it.
+        internal const int HANDLE = 5;
+
+        /// <summary>
+        /// The solved character as the animation editor shows it, then the four corners of the
+        /// part being edited (hovering_over, kept from the editor that opened this mode) with
+        /// handles. Pressing a handle starts its drag: vert_mov 1-4, start_mos and old_off.
+        /// </summary>
+        internal void DrawVertexAnimatedCharacter(bool pan)
+        {
+            Vector2 origin = screen_center;
+            Vector2 m = mosV;
+            if (pan == true)
+            {
+                origin += pan_offset;
+                m = pan_mosV;
+            }
+            int s = 0;
+            do
+            {
+                int i = drawOrder[s];
+                // Loose parts (no parent, not the root) are left out of the animation.
+                if (i == root_select || parts[i].parent >= 0)
+                {
+                    DrawPosedPart(i, origin);
+                }
+                s++;
+            } while (s < cnt);
+
+            // The handles come from the editor art, so the batch changes texture and then
+            // changes back for the rest of this frame's sheet drawing.
+            batch.End();
+            batch.Begin(editorTex, BLEND_TYPE, SAMPLE, DepthStencilState.None, Matrix.Identity);
+            Part p = parts[hovering_over];
+            Vector2[] corner = { p.v1, p.v2, p.v3, p.v4 };
+            Vector2[] offs = { pose[hovering_over].o1, pose[hovering_over].o2, pose[hovering_over].o3, pose[hovering_over].o4 };
+            int c = 0;
+            do
+            {
+                batch.DrawLine(pixel, origin + corner[c], origin + corner[(c + 1) % 4], Color.Yellow, 1);
+                Vector2 d = m - (screen_center + corner[c]);
+                bool over = Math.Abs(d.X) <= HANDLE && Math.Abs(d.Y) <= HANDLE;
+                if (over == true && mouseClick == true && vert_mov == 0)
+                {
+                    vert_mov = c + 1;
+                    start_mos = m;
+                    old_off = offs[c];
+                    mouseClick = false;
+                }
+                Color col = (over == true || vert_mov == c + 1) ? Color.Red : Color.White;
+                Point h = (origin + corner[c]).ToPoint();
+                batch.FillRect(pixel, new Rectangle(h.X - HANDLE, h.Y - HANDLE, HANDLE * 2 + 1, HANDLE * 2 + 1), Color.Black);
+                batch.FillRect(pixel, new Rectangle(h.X - HANDLE + 1, h.Y - HANDLE + 1, HANDLE * 2 - 1, HANDLE * 2 - 1), col);
+                c++;
+            } while (c < 4);
+            batch.End();
+            batch.Begin(sheetTex, BLEND_TYPE);
+        }
+
+        /// <summary>
+        /// One part at its solved corners, in its pose colour; the rectangle is the swapped-in
+        /// part's when the key at or before this frame swaps it; additive parts add their light.
+        /// </summary>
+        internal void DrawPosedPart(int i, Vector2 origin)
+        {
+            Rectangle src = parts[i].rect;
+            int f = keyControl.current_key;
+            while (f > 0 && keys[i, f].is_active == false) { f--; }
+            if (keys[i, f].is_active == true && keys[i, f].part_swap >= 0)
+            {
+                src = parts[keys[i, f].part_swap].rect;
+            }
+            Color col = new Color(pose[i].red, pose[i].green, pose[i].blue, pose[i].alpha);
+            if (parts[i].additive == true)
+            {
+                batch.End();
+                batch.Begin(sheetTex, BlendState.Additive);
+            }
+            batch.DrawTransformedVertices(src, origin, parts[i].v1, parts[i].v2, parts[i].v3, parts[i].v4, col, SpriteEffects.None);
+            if (parts[i].additive == true)
+            {
+                batch.End();
+                batch.Begin(sheetTex, BLEND_TYPE);
+            }
+        }
+
+        /// <summary>
+        /// Part replace_index shows part idx's rectangle from the current key on; -1 shows its
+        /// own again. The swap lives in the key, so a frame without one gets the working pose
+        /// captured first; either way the key goes on the undo stack before it changes.
+        /// </summary>
+        internal void swap_parts(int idx)
+        {
+            int f = keyControl.current_key;
+            if (keys[replace_index, f].is_active == true)
+            {
+                StoreOldKey(f);
+                StoreKeyEdit(1);
+            }
+            else
+            {
+                CaptureKeyframe();
+            }
+            keys[replace_index, f].part_swap = idx;
+        }
+
+        /// <summary>
+        /// Four bars, red, green, blue and alpha: pressing or dragging on a bar sets its value,
+        /// 0 at the left end to 1 at the right; a swatch below shows the colour.
+        /// </summary>
+        internal void DrawColorPicker()
+        {
+            Rectangle bar = new Rectangle(s_width - 300, 60, 256, 24);
+            float[] value = { red_sel, green_sel, blue_sel, alpha_sel };
+            Color[] tint = { Color.Red, Color.Lime, Color.Blue, Color.White };
+            string[] name = { "R", "G", "B", "A" };
+            text.SaveStates();
+            text.Size = 0.6f;
+            text.Color = Color.White;
+            text.dark_border = true;
+            int c = 0;
+            do
+            {
+                if (inp.LeftMouseDown() == true && MouseInRect(bar.X, bar.Y, bar.Width, bar.Height) == true)
+                {
+                    value[c] = (mosV.X - bar.X) / (bar.Width - 1);
+                }
+                batch.FillRect(pixel, new Rectangle(bar.X - 1, bar.Y - 1, bar.Width + 2, bar.Height + 2), Color.Black);
+                batch.FillRect(pixel, new Rectangle(bar.X, bar.Y, (int)(value[c] * (bar.Width - 1)) + 1, bar.Height), tint[c]);
+                text.DrawText(bar.X - 60, bar.Y, name[c] + " " + value[c].ToString("0.00"));
+                bar.Y += 36;
+                c++;
+            } while (c < 4);
+            text.RestoreStates();
+            red_sel = value[0];
+            green_sel = value[1];
+            blue_sel = value[2];
+            alpha_sel = value[3];
+            batch.FillRect(pixel, new Rectangle(bar.X, bar.Y, bar.Width, 40), new Color(red_sel, green_sel, blue_sel, alpha_sel));
+        }
     }
 }
