@@ -17,11 +17,15 @@ namespace MeoMotion
 
         /// <summary>
         /// The solved character as the animation editor shows it, then the four corners of the
-        /// part being edited (hovering_over, kept from the editor that opened this mode) with
-        /// handles. Pressing a handle starts its drag: vert_mov 1-4, start_mos and old_off.
+        /// part being edited with handles. That part stays the one hovered when the mode opened,
+        /// so the mouse can leave it for a handle or RESET. Pressing a handle starts its drag:
+        /// vert_mov 1-4, start_mos and old_off.
         /// </summary>
         internal void DrawVertexAnimatedCharacter(bool pan)
         {
+            int h = hovering_over;
+            DrawAnimatedCharacter(pan);
+            hovering_over = h;
             Vector2 origin = screen_center;
             Vector2 m = mosV;
             if (pan == true)
@@ -29,25 +33,14 @@ namespace MeoMotion
                 origin += pan_offset;
                 m = pan_mosV;
             }
-            int s = 0;
-            do
-            {
-                int i = drawOrder[s];
-                // Loose parts (no parent, not the root) are left out of the animation.
-                if (i == root_select || parts[i].parent >= 0)
-                {
-                    DrawPosedPart(i, origin);
-                }
-                s++;
-            } while (s < cnt);
 
             // The handles come from the editor art, so the batch changes texture and then
             // changes back for the rest of this frame's sheet drawing.
             batch.End();
             batch.Begin(editorTex, BLEND_TYPE, SAMPLE, DepthStencilState.None, Matrix.Identity);
-            Part p = parts[hovering_over];
+            Part p = parts[h];
             Vector2[] corner = { p.v1, p.v2, p.v3, p.v4 };
-            Vector2[] offs = { pose[hovering_over].o1, pose[hovering_over].o2, pose[hovering_over].o3, pose[hovering_over].o4 };
+            Vector2[] offs = { pose[h].o1, pose[h].o2, pose[h].o3, pose[h].o4 };
             int c = 0;
             do
             {
@@ -62,40 +55,13 @@ namespace MeoMotion
                     mouseClick = false;
                 }
                 Color col = (over == true || vert_mov == c + 1) ? Color.Red : Color.White;
-                Point h = (origin + corner[c]).ToPoint();
-                batch.FillRect(pixel, new Rectangle(h.X - HANDLE, h.Y - HANDLE, HANDLE * 2 + 1, HANDLE * 2 + 1), Color.Black);
-                batch.FillRect(pixel, new Rectangle(h.X - HANDLE + 1, h.Y - HANDLE + 1, HANDLE * 2 - 1, HANDLE * 2 - 1), col);
+                Point q = (origin + corner[c]).ToPoint();
+                batch.FillRect(pixel, new Rectangle(q.X - HANDLE, q.Y - HANDLE, HANDLE * 2 + 1, HANDLE * 2 + 1), Color.Black);
+                batch.FillRect(pixel, new Rectangle(q.X - HANDLE + 1, q.Y - HANDLE + 1, HANDLE * 2 - 1, HANDLE * 2 - 1), col);
                 c++;
             } while (c < 4);
             batch.End();
             batch.Begin(sheetTex, BLEND_TYPE);
-        }
-
-        /// <summary>
-        /// One part at its solved corners, in its pose colour; the rectangle is the swapped-in
-        /// part's when the key at or before this frame swaps it; additive parts add their light.
-        /// </summary>
-        internal void DrawPosedPart(int i, Vector2 origin)
-        {
-            Rectangle src = parts[i].rect;
-            int f = keyControl.current_key;
-            while (f > 0 && keys[i, f].is_active == false) { f--; }
-            if (keys[i, f].is_active == true && keys[i, f].part_swap >= 0)
-            {
-                src = parts[keys[i, f].part_swap].rect;
-            }
-            Color col = new Color(pose[i].red, pose[i].green, pose[i].blue, pose[i].alpha);
-            if (parts[i].additive == true)
-            {
-                batch.End();
-                batch.Begin(sheetTex, BlendState.Additive);
-            }
-            batch.DrawTransformedVertices(src, origin, parts[i].v1, parts[i].v2, parts[i].v3, parts[i].v4, col, SpriteEffects.None);
-            if (parts[i].additive == true)
-            {
-                batch.End();
-                batch.Begin(sheetTex, BLEND_TYPE);
-            }
         }
 
         /// <summary>
