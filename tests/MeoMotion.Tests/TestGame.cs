@@ -16,12 +16,16 @@ namespace MeoMotion.Tests
     /// </summary>
     internal class TestGame : Game1
     {
+        // Held so the collector never finalizes an old game: its finalizer would tear down a
+        // window and GL context under the game that runs now, which crashes the test host.
+        private static readonly System.Collections.Generic.List<TestGame> alive = new System.Collections.Generic.List<TestGame>();
         private TimeSpan total;
         internal KeyboardState keys_down;
         internal MouseState mouse;
 
         internal TestGame()
         {
+            alive.Add(this);
             RunOneFrame();
         }
 
