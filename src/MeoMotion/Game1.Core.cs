@@ -176,6 +176,7 @@ namespace MeoMotion
             text = new Text(batch, inp, font_system, s_width, s_height);
             text.Size = 0.76f;
             keyControl = new KeyControl(s_width, s_height);
+            ReadRecentFolders();
 
             palette = new Color[] {
                 Color.White, Color.Red, Color.Orange, Color.Yellow, Color.YellowGreen,
