@@ -78,7 +78,7 @@ namespace MeoMotion
 			// there while the new file is written to ExportFileName. Any earlier backup at that
 			// path is deleted first.
 			backupcopy = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-			backupcopy += "\\Example Studio\\MeoMotion\\ExportBackup.txt";
+			backupcopy = Path.Combine(backupcopy, "Example Studio", "MeoMotion", "ExportBackup.txt");
 
 			if (!System.IO.File.Exists(backupcopy))
 				Directory.CreateDirectory(System.IO.Path.GetDirectoryName(backupcopy)); //create dir because file doesn't exist
@@ -708,7 +708,7 @@ namespace MeoMotion
 			{
 				// The default output is <sheet>_combo.png next to the current image. When the file
 				// already has a combined image with a set position, that image is reused in place.
-				combo_filename = Path.GetDirectoryName(image_filename) + "\\" + Path.GetFileNameWithoutExtension(image_filename);
+				combo_filename = Path.Combine(Path.GetDirectoryName(image_filename), Path.GetFileNameWithoutExtension(image_filename));
 				if (can_add_sheet)
 				{
 					combo_filename = incoming_filename;
