@@ -18,6 +18,12 @@ namespace MeoMotion
         /// </summary>
         internal void Export()
         {
+            // The wait state calls this also when the dialog was cancelled (no file name).
+            if (ExportFileName.Length < 1)
+            {
+                input_action = last_action;
+                return;
+            }
             int slot = animation_number;
             int frame = keyControl.current_key;
             int total = ExportTotal(out _);

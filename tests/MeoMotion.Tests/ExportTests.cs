@@ -62,7 +62,6 @@ namespace MeoMotion.Tests
             g.Click(10, 10);
             g.Frame(100, 108);
             g.Click(300, 110 + row * 29);
-            g.Frame(300, 110 + row * 29);
             g.FinishDialog(path);
         }
 
