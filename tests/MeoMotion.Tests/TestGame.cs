@@ -16,12 +16,16 @@ namespace MeoMotion.Tests
     /// </summary>
     internal class TestGame : Game1
     {
+        // Held for the whole run: a game left to the finalizer would tear down its SDL window
+        // on the finalizer thread while a later test makes its own, which crashes in X11.
+        private static readonly System.Collections.Generic.List<TestGame> kept = new System.Collections.Generic.List<TestGame>();
         private TimeSpan total;
         internal KeyboardState keys_down;
         internal MouseState mouse;
 
         internal TestGame()
         {
+            kept.Add(this);
             RunOneFrame();
         }
 
