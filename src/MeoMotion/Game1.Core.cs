@@ -127,6 +127,9 @@ namespace MeoMotion
             graphics.PreferredBackBufferHeight = s_height;
             Content.RootDirectory = "Content";
             IsMouseVisible = true;
+            // One Update per Draw: Draw saves old_kb/old_ms, so a slow frame that made the fixed
+            // step run Update several times would see one key press or click several times.
+            IsFixedTimeStep = false;
             h_width = s_width / 2;
             h_height = s_height / 2;
             screen_center = new Vector2(h_width, h_height);
