@@ -23,10 +23,6 @@ namespace MeoMotion.Tests
         internal KeyboardState keys_down;
         internal MouseState mouse;
 
-        // Every game stays referenced: a collected game's finalizers hang or crash the
-        // process once a later test's allocations start a garbage collection.
-        private static readonly System.Collections.Generic.List<TestGame> kept = new System.Collections.Generic.List<TestGame>();
-
         internal TestGame()
         {
             kept.Add(this);
