@@ -38,7 +38,8 @@ namespace MeoMotion.Tests
             g.Click(140, 678);
             g.Press(Keys.LeftControl, Keys.C);
             g.Click(640, 690);                  // COLOR only
-            g.Click(16, 68);                    // part 2
+            g.Frame(16, 68);                    // the mouse leaves the line for part 2
+            g.Click(16, 68);
             g.Click(740, 678);
             g.Press(Keys.LeftControl, Keys.V);
             Assert.Equal(1, g.keys[2, 600].red);
@@ -67,6 +68,7 @@ namespace MeoMotion.Tests
 
             g.Press(Keys.LeftControl, Keys.K);
             g.Click(640, 690);                  // COLOR only
+            g.Frame(16, 68);
             g.Click(16, 68);
             g.Click(140, 678);
             g.Click(1140, 678);
