@@ -164,7 +164,7 @@ namespace MeoMotion
 
         // The remembered folders live in the user's application-data folder, one a line.
         internal static readonly string recent_folders_file = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MeoMotion", "recent_folders.txt");
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "MeoMotion", "recent_folders.txt");
 
         internal void StoreRecentFolders()
         {

@@ -71,6 +71,7 @@ namespace MeoMotion
             order_store.Clear();
             name_store.Clear();
             loop_store.Clear();
+            bone_order.Clear();
             box_anims.Clear();
             box_anims.Add(new BboxAnim());
             animation_number = 0;

@@ -23,6 +23,14 @@ namespace MeoMotion.Tests
         internal KeyboardState keys_down;
         internal MouseState mouse;
 
+        // Before the editor's first use: its remembered folders go to a test folder, not the
+        // user's settings.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void KeepSettingsAway()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "meomotion-tests", "config"));
+        }
+
         internal TestGame()
         {
             kept.Add(this);
