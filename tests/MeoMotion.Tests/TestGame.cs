@@ -16,17 +16,24 @@ namespace MeoMotion.Tests
     /// </summary>
     internal class TestGame : Game1
     {
+        // Held for the whole run: a game left to the finalizer would tear down its SDL window
+        // on the finalizer thread while a later test makes its own, which crashes in X11.
+        private static readonly System.Collections.Generic.List<TestGame> kept = new System.Collections.Generic.List<TestGame>();
         private TimeSpan total;
         internal KeyboardState keys_down;
         internal MouseState mouse;
 
-        // Every game stays reachable: a collected game's finalizer tears down SDL and GL on the
-        // finalizer thread, which crashed or hung the next test.
-        private static readonly System.Collections.Generic.List<TestGame> alive = new System.Collections.Generic.List<TestGame>();
+        // Before the editor's first use: its remembered folders go to a test folder, not the
+        // user's settings.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void KeepSettingsAway()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "meomotion-tests", "config"));
+        }
 
         internal TestGame()
         {
-            alive.Add(this);
+            kept.Add(this);
             RunOneFrame();
         }
 
