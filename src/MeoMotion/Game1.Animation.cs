@@ -636,7 +636,8 @@ namespace MeoMotion
                 tools_open = !tools_open;
                 reset_clicks();
             }
-            bool box_ok = selected_bbox >= 0 && selected_bbox_anim < box_anims.Count && selected_bbox < box_anims[selected_bbox_anim].bboxes.Count;
+            // Edit and Remove work on this slot's box list, so they are offered only for a box of it.
+            bool box_ok = selected_bbox >= 0 && selected_bbox_anim == animation_number && selected_bbox < box_anims[animation_number].bboxes.Count;
             tools_list_rect = new Rectangle(button.X, button.Bottom, 210, (box_ok == true ? 10 : 8) * 22 + 8);
             // Like the File menu, the list closes when the mouse leaves it.
             if (tools_open == true && over == false && tools_list_rect.Contains(mosV) == false) { tools_open = false; }
