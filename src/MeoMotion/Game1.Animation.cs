@@ -120,6 +120,23 @@ namespace MeoMotion
         }
 
         /// <summary>
+        /// Frame f goes on the key undo stack before an edit changes it; a frame where part has
+        /// no key gets the working pose captured first, which stores it as well.
+        /// </summary>
+        internal void StoreKeyBeforeEdit(int part, int f)
+        {
+            if (keys[part, f].is_active == true)
+            {
+                StoreOldKey(f);
+                StoreKeyEdit(1);
+            }
+            else
+            {
+                CaptureKeyframe();
+            }
+        }
+
+        /// <summary>
         /// The working pose and order become the key at the current frame; a part swap already
         /// set at this key stays.
         /// </summary>
@@ -213,6 +230,16 @@ namespace MeoMotion
             {
                 drawOrder[i] = DrawOrder[i, order_frame];
             }
+        }
+
+        // Key k with only the colour and alpha of c: what the colour-only copy and blend write.
+        internal static Key WithColour(Key k, Key c)
+        {
+            k.red = c.red;
+            k.green = c.green;
+            k.blue = c.blue;
+            k.alpha = c.alpha;
+            return k;
         }
 
         internal static Key BlendKeys(Key a, Key b, float t)
@@ -457,11 +484,21 @@ namespace MeoMotion
                         batch.DrawTransformedVertices(src, origin, p.v1, p.v2, p.v3, p.v4, col, SpriteEffects.None);
                     }
                     // Later slots are drawn over earlier ones, so the last hit is the topmost.
-                    if (InTriangle(m, p.v1, p.v2, p.v3) == true || InTriangle(m, p.v1, p.v3, p.v4) == true) { hit = i; }
+                    if (InPart(m, p) == true) { hit = i; }
                 }
                 slot++;
             } while (slot < cnt);
             return hit;
+        }
+
+        /// <summary>
+        /// Whether m (relative to the screen centre) lies inside the part's transformed corners,
+        /// taken as the two triangles it is drawn with, so a vertex-animated part that is no
+        /// longer convex hits where it shows.
+        /// </summary>
+        internal static bool InPart(Vector2 m, Part p)
+        {
+            return InTriangle(m, p.v1, p.v2, p.v3) == true || InTriangle(m, p.v1, p.v3, p.v4) == true;
         }
 
         // Inside or on the edge of triangle a b c; a triangle squashed flat (scale 0) holds nothing.

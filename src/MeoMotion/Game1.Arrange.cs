@@ -287,18 +287,5 @@ namespace MeoMotion
             Part p = parts[i];
             batch.DrawTransformedVertices(p.rect, shift, p.v1, p.v2, p.v3, p.v4, c, SpriteEffects.None);
         }
-
-        /// <summary>
-        /// Whether m (relative to the screen centre) lies inside the part's transformed corners:
-        /// on the same side of all four edges, whichever way round a mirroring scale turns them.
-        /// </summary>
-        private static bool InPart(Vector2 m, Part p)
-        {
-            float s1 = Cross(p.v2 - p.v1, m - p.v1);
-            float s2 = Cross(p.v3 - p.v2, m - p.v2);
-            float s3 = Cross(p.v4 - p.v3, m - p.v3);
-            float s4 = Cross(p.v1 - p.v4, m - p.v4);
-            return (s1 > 0 && s2 > 0 && s3 > 0 && s4 > 0) || (s1 < 0 && s2 < 0 && s3 < 0 && s4 < 0);
-        }
     }
 }

@@ -72,7 +72,6 @@ namespace MeoMotion
             }
             for (int i = 0; i < boxes.Count; i++)
             {
-                // The box a click would take stands out.
                 bool is_selected = i == selected_bbox && selected_bbox_anim == animation_number;
                 // When selectable, the box a click would take stands out.
                 DrawBBox(boxes[i], i, pan, selectable == true && is_selected == true ? 255 : alpha, is_selected);

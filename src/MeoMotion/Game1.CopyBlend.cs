@@ -36,26 +36,11 @@ namespace MeoMotion
         internal void PasteKey()
         {
             int f = keyControl.current_key;
-            if (keys[0, f].is_active == true)
-            {
-                StoreOldKey(f);
-                StoreKeyEdit(1);
-            }
-            else
-            {
-                CaptureKeyframe();
-            }
+            StoreKeyBeforeEdit(0, f);
             foreach (int i in keycopy_index)
             {
                 Key k = copy_keys[i];
-                if (color_only == true)
-                {
-                    k = keys[i, f];
-                    k.red = copy_keys[i].red;
-                    k.green = copy_keys[i].green;
-                    k.blue = copy_keys[i].blue;
-                    k.alpha = copy_keys[i].alpha;
-                }
+                if (color_only == true) { k = WithColour(keys[i, f], copy_keys[i]); }
                 k.part_swap = keys[i, f].part_swap;
                 keys[i, f] = k;
                 KeyToPose(k, pose[i]);
@@ -153,15 +138,7 @@ namespace MeoMotion
                             continue;
                         }
                         Key k = BlendKeys(keys[i, a], keys[i, b], t);
-                        if (color_only == true)
-                        {
-                            Key c = keys[i, f];
-                            c.red = k.red;
-                            c.green = k.green;
-                            c.blue = k.blue;
-                            c.alpha = k.alpha;
-                            k = c;
-                        }
+                        if (color_only == true) { k = WithColour(keys[i, f], k); }
                         k.part_swap = keys[i, f].part_swap;
                         keys[i, f] = k;
                     }

@@ -72,15 +72,7 @@ namespace MeoMotion
         internal void swap_parts(int idx)
         {
             int f = keyControl.current_key;
-            if (keys[replace_index, f].is_active == true)
-            {
-                StoreOldKey(f);
-                StoreKeyEdit(1);
-            }
-            else
-            {
-                CaptureKeyframe();
-            }
+            StoreKeyBeforeEdit(replace_index, f);
             keys[replace_index, f].part_swap = idx;
         }
 
