@@ -46,13 +46,7 @@ namespace MeoMotion
             }
             if (hovering_over >= 0)
             {
-                // The outline needs the white pixel of the editor art, so the caller's batch on
-                // the sheet pauses for it.
-                batch.End();
-                batch.Begin(editorTex, BLEND_TYPE);
                 DrawOutline(parts[hovering_over], shift, Color.Red);
-                batch.End();
-                batch.Begin(sheetTex, BLEND_TYPE);
             }
 
             // Only arrange mode drags; the bone editor, the file menu and the background modes
@@ -128,15 +122,10 @@ namespace MeoMotion
             {
                 DrawArrangedPart(drawOrder[slot], shift, Color.White);
             }
-            // As in DrawParts, the outlines need the editor art.
-            batch.End();
-            batch.Begin(editorTex, BLEND_TYPE);
             for (int n = 0; n < selection_group.Count; n++)
             {
                 DrawOutline(parts[selection_group[n]], shift, Color.Lime);
             }
-            batch.End();
-            batch.Begin(sheetTex, BLEND_TYPE);
             text.Color = Color.Orange;
             text.DrawCenteredText(0, s_height / 2 - 40, "Left-Click: drop group   Right-Click: cancel");
         }
@@ -274,12 +263,13 @@ namespace MeoMotion
             text.RestoreStates();
         }
 
+        // Drawn with the batch's own white pixel, so it shows on the sheet's batch as well.
         private void DrawOutline(Part p, Vector2 shift, Color c)
         {
-            batch.DrawLine(pixel, p.v1 + shift, p.v2 + shift, c, 2);
-            batch.DrawLine(pixel, p.v2 + shift, p.v3 + shift, c, 2);
-            batch.DrawLine(pixel, p.v3 + shift, p.v4 + shift, c, 2);
-            batch.DrawLine(pixel, p.v4 + shift, p.v1 + shift, c, 2);
+            batch.DrawLine(p.v1 + shift, p.v2 + shift, c, 2);
+            batch.DrawLine(p.v2 + shift, p.v3 + shift, c, 2);
+            batch.DrawLine(p.v3 + shift, p.v4 + shift, c, 2);
+            batch.DrawLine(p.v4 + shift, p.v1 + shift, c, 2);
         }
 
         private void DrawArrangedPart(int i, Vector2 shift, Color c)

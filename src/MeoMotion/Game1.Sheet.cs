@@ -102,19 +102,7 @@ namespace MeoMotion
             keyblend_index.Clear();
             alpha_on_all = 1;
             if (keyControl != null) { keyControl.current_key = 0; keyControl.last_key = 0; }
-            stack_pivot_int.count = 0;
-            stack_pivot_vector2.count = 0;
-            reset_store_arrange();
-            stack_edit_type.count = 0;
-            stack_edit_index1.count = 0;
-            stack_pose.count = 0;
-            stack_key_count.count = stack_key_frame.count = stack_key_column.count = stack_key_order.count = 0;
-            for (int i = 0; i < MAX_CHILDREN; i++)
-            {
-                stack_arrange_orders[i].count = 0;
-                stack_z_orders[i].count = 0;
-                stack_pose_rgba[i].count = 0;
-            }
+            clear_stacks();
         }
 
         /// <summary>
