@@ -15,7 +15,8 @@ namespace MeoMotion
     {
         /// <summary>
         /// Writes the project to ProjectFileName as XML, then goes back to the mode the save was
-        /// asked from. A cancelled Save As leaves the name empty, so nothing is written.
+        /// asked from, or on to the Open that asked for it. A cancelled Save As leaves the name
+        /// empty, so nothing is written.
         /// </summary>
         internal void SaveProject()
         {
@@ -81,7 +82,10 @@ namespace MeoMotion
                     new XmlSerializer(typeof(ProjectFile)).Serialize(stream, pf);
                 }
             }
-            input_action = return_to;
+            // trip_open chains an Open after the save, so a pending open only proceeds once the
+            // current project has been written, in place or through the Save As dialog.
+            input_action = trip_open == true ? intype.load_project : return_to;
+            trip_open = false;
         }
 
         /// <summary>

@@ -150,15 +150,6 @@ namespace MeoMotion
                     {
                         SaveProject();  
                     }
-                    // trip_open chains an Open after the save, so a pending open only proceeds
-                    // once the current project has been written.
-                    if (trip_open == true) 
-                    {
-                        input_action = intype.load_project;
-                        trip_open = false;
-                        reset_clicks();
-                    }
-
                     break;
 
 

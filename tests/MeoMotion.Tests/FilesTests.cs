@@ -118,14 +118,17 @@ namespace MeoMotion.Tests
         {
             string file = Path.Combine(TestGame.TempFolder(), "hero.xml");
             TestGame g = MakeProject(Path.GetDirectoryName(file));
-            g.ProjectFileName = file;
+            // Never saved, as a loaded sheet leaves it (FinishDialog gave it the sheet's path).
+            g.ProjectFileName = "";
             g.Press(Keys.LeftControl, Keys.O);
             Assert.Equal(intype.open_project, g.input_action);
-            Assert.False(File.Exists(file));
 
+            // Never saved: Y opens Save As alone; the Open dialog follows once the file is written.
             g.Press(Keys.Y);
-            g.Frame(0, 600);
+            Assert.Equal(intype.wait_for_filename_save, g.input_action);
+            g.FinishDialog(file);
             Assert.True(File.Exists(file));
+            g.Frame(0, 600);
             Assert.Equal(intype.wait_for_filename_open, g.input_action);
             g.FinishDialog(file);
 
