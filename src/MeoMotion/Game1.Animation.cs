@@ -612,12 +612,14 @@ namespace MeoMotion
             int y = bar.Y - 44;
             string name_text = "Name: " + animation_name;
             batch.FillRect(pixel, new Rectangle(x - 6, y - 2, 202 + (int)batch.font.MeasureString(name_text).X, 22), new Color(30, 30, 30, 200));
-            if (animation_number > 0 && text.DrawClickText(x, y, "<", ms.X, ms.Y, mouseClick) == true)
+            // A box being made stays in the slot it was started in: its modes offer no switch.
+            bool box_making = input_action == intype.create_bbox || input_action == intype.add_bbox_frame || input_action == intype.add_bbox_frame2;
+            if (box_making == false && animation_number > 0 && text.DrawClickText(x, y, "<", ms.X, ms.Y, mouseClick) == true)
             {
                 SwitchAnimation(animation_number - 1);
             }
             text.DrawText(x + 20, y, "Animation " + (animation_number + 1) + " of " + total_animations);
-            if (text.DrawClickText(x + 160, y, ">", ms.X, ms.Y, mouseClick) == true)
+            if (box_making == false && text.DrawClickText(x + 160, y, ">", ms.X, ms.Y, mouseClick) == true)
             {
                 SwitchAnimation(animation_number + 1);
             }

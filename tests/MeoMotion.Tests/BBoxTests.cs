@@ -74,6 +74,24 @@ namespace MeoMotion.Tests
         }
 
         [Fact]
+        public void A_box_being_made_stays_in_the_slot_it_was_started_in()
+        {
+            TestGame g = Editor();
+            Tools(g, 2);
+            Drag(g, 600, 300, 700, 400);
+            ClickAt(g, 640, 540);                       // ADD NEXT KEY
+            g.Press(Keys.A); g.Press(Keys.Enter);
+            ClickAt(g, 363, 624);                       // ">" of the slot row
+            ClickAt(g, g.keyControl.KeyToX(1000), 678);
+            Drag(g, 700, 400, 900, 450);
+            ClickAt(g, 640, 555);                       // ALL DONE
+
+            Assert.Equal(intype.animation_editor, g.input_action);
+            Assert.Equal(0, Game1.animation_number);
+            Assert.Equal(2, Game1.box_anims[0].bboxes[0].active_key_count);
+        }
+
+        [Fact]
         public void Deleting_a_picked_box_key_relinks_the_keys_around_it()
         {
             TestGame g = Editor();
