@@ -116,6 +116,32 @@ namespace MeoMotion.Tests
         }
 
         [Fact]
+        public void File_Exit_is_cancelled_back_to_the_editor_and_End_scales_children_with_their_parent()
+        {
+            TestGame g = Skeleton();
+            g.Frame(30, 10);
+            g.Click(30, 10);                    // File
+            Assert.Equal(intype.file_menu_mode, g.input_action);
+            g.Frame(100, 135);
+            g.Click(100, 135);                  // Exit
+            Assert.Equal(intype.exit_verify, g.input_action);
+            g.Frame(640, 400);
+            g.Click(640, 400);                  // [CANCEL]
+            Assert.Equal(intype.animation_editor, g.input_action);
+
+            g.Press(Keys.End);
+            Assert.True(g.scale_children);
+            // A right drag of one rect width on the root doubles its width, and its children's.
+            g.Frame(640, 360);
+            g.Frame(640, 360, false, true);
+            g.Frame(672, 360, false, true);
+            g.Frame(672, 360);
+            Assert.Equal(new Vector2(2, 1), g.pose[0].scale);
+            Assert.Equal(new Vector2(2, 1), g.pose[1].scale);
+            Assert.Equal(new Vector2(2, 1), g.pose[2].scale);
+        }
+
+        [Fact]
         public void Each_animation_slot_keeps_its_keys_and_name()
         {
             TestGame g = Skeleton();

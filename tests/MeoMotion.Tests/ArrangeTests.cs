@@ -98,6 +98,38 @@ namespace MeoMotion.Tests
         }
 
         [Fact]
+        public void Background_is_imported_moved_resized_and_removed_on_leaving_for_animation()
+        {
+            TestGame g = LoadSheet();
+            g.Frame(90, 10);
+            g.Click(90, 10);                    // Tools
+            g.Frame(100, 30);
+            g.Click(100, 30);                   // Import Background
+            g.FinishDialog(g.image_filename);
+            Assert.Equal(intype.position_background, g.input_action);
+            g.Frame(400, 300, true);
+            g.Frame(450, 320, true);
+            g.Frame(450, 320);
+            g.Press(Keys.LeftControl, Keys.B);
+            Assert.Equal(intype.resize_background, g.input_action);
+            g.Frame(400, 300, false, true);
+            g.Frame(500, 350, false, true);
+            g.Frame(500, 350);
+            g.Frame(640, 680);
+            g.Click(640, 680);                  // DONE
+            Assert.Equal(intype.arrange_parts, g.input_action);
+            Assert.True(g.background_loaded);
+            Assert.Equal(new Vector2(50, 20), g.backPos);
+            Assert.Equal(new Vector2(2, 1.5f), g.backScale);
+
+            g.Frame(1060, 628);
+            g.Click(1060, 628);                 // Animation
+            Assert.Equal(intype.animation_editor, g.input_action);
+            Assert.False(g.background_loaded);
+            Assert.Equal(Vector2.Zero, g.backPos);
+        }
+
+        [Fact]
         public void Layer_keys_step_send_to_front_and_back_and_undo_on_key_0()
         {
             TestGame g = LoadSheet();
