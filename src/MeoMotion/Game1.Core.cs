@@ -70,7 +70,9 @@ namespace MeoMotion
         internal intype return_to = intype.none;
         internal EditBone bone_mode = EditBone.none;
         internal OptionType options = OptionType.none;
-        internal bool inputs1 = true, done, ask_exit, trip_open, first_pivot_edit, arrange_edited;
+        // first_pivot_edit starts set, so saving and exporting are blocked on the start screen
+        // as on a freshly loaded sheet, until the pivots are confirmed.
+        internal bool inputs1 = true, done, ask_exit, trip_open, first_pivot_edit = true, arrange_edited;
         internal bool showGrid = true, showHelp, magnify, scale_children, export_menu_open;
         internal bool background_loaded, show_connectmap_char, show_bboxes = true;
         internal bool loop = true, keySnap, lock_scales, move_only, move_by_arrows, first_rotate = true;

@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace MeoMotion.Tests
@@ -10,6 +11,9 @@ namespace MeoMotion.Tests
             TestGame game = new TestGame();
             Assert.Equal(1280, game.GraphicsDevice.PresentationParameters.BackBufferWidth);
             for (int i = 0; i < 5; i++) { game.Frame(10, 600); }
+            // Nothing to save yet: Ctrl+S opens no dialog and leaves the start prompts.
+            game.Press(Keys.LeftControl, Keys.S);
+            game.Frame(10, 600);
 
             Assert.Equal(intype.starting_new_project, game.input_action);
             Assert.True(game.inputs1);
