@@ -63,10 +63,11 @@ namespace MeoMotion
             x = y; y = z; z = w;
             Int32 range = highest - lowest;
             // The subtraction overflowed. For example, -2,000,000,000 to 2,000,000,000 spans
-            // 4,000,000,000, so the span is taken in Int64 and scaled by all 32 bits.
+            // 4,000,000,000, so the span is taken in Int64 and scaled by all 32 bits, and lowest is
+            // added in Int64 too, before the result, which lies in the range, is cast back.
             if (range < 0)
             {
-                return lowest + (Int32)(RU_UINT * (w = (w ^ (w >> 19) ^ (t ^ (t >> 8)))) * ((Int64)highest - (Int64)lowest));
+                return (Int32)(lowest + (Int64)(RU_UINT * (w = (w ^ (w >> 19) ^ (t ^ (t >> 8)))) * ((Int64)highest - (Int64)lowest)));
             }
             return lowest + (Int32)(RU_INT * (Int32.MaxValue & (w = (w ^ (w >> 19) ^ (t ^ (t >> 8))))) * range);
         }
