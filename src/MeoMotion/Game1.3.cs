@@ -95,8 +95,9 @@ namespace MeoMotion
 			{
 				System.IO.File.Delete(backupcopy);
 			}
-			// After this move the original exists only as the backup. Every later return leaves
-			// ExportFileName either missing or partly written.
+			// After this move the original exists only as the backup. The size checks move it back
+			// before they return; any other later return leaves ExportFileName either missing or
+			// partly written.
 			System.IO.File.Move(ExportFileName, backupcopy);
 
             if (!System.IO.File.Exists(backupcopy))
@@ -741,6 +742,7 @@ namespace MeoMotion
 						if (fff >= 4096)
 						{
 							System.Console.WriteLine("Combined textures exceed maximum of 4096x4096 in size. Aborted combine. [1]");
+							System.IO.File.Move(backupcopy, ExportFileName);
 							return "Unable to combine images. Ensure images will fit on 4096x4096 max size.";
 						}
 
@@ -751,15 +753,16 @@ namespace MeoMotion
 				else
 				{
 					// Continues at the position saved in the file. If the row overflows, the sheet
-					// moves below all existing parts.
+					// moves below all existing parts, and the height is checked there.
 					combo_x_add = mgoal_combo_x;
 					combo_y_add = mgoal_combo_y;
 
 					if ((combo_x_add + sheetTex.Width + 2) >= 4096)
 					{
-						if ((combo_y_add + sheetTex.Height + 2) >= 4096)
+						if ((mmax_combo_height + sheetTex.Height + 2) >= 4096)
 						{
 							System.Console.WriteLine("Combined textures exceed maximum of 4096x4096 in size. Aborted combine. [2]");
+							System.IO.File.Move(backupcopy, ExportFileName);
 							return "Unable to combine images. Ensure images will fit on 4096x4096 max size.";
 						}
 
@@ -791,9 +794,9 @@ namespace MeoMotion
 					// The base image is read from the file named in incoming_filename and copied
 					// to (0,0). The new sheet is then drawn at (combo_x_add, combo_y_add) over a
 					// transparent background.
-					FileStream mstreamimage = new System.IO.FileStream(incoming_filename, System.IO.FileMode.Open); //read only access to combotexture
-					Texture2D diskTexture = Texture2D.FromStream(GraphicsDevice, mstreamimage); //temp storage
-					mstreamimage.Close();
+					Texture2D diskTexture; //temp storage
+					using (FileStream mstreamimage = new System.IO.FileStream(incoming_filename, System.IO.FileMode.Open)) //read only access to combotexture
+						diskTexture = Texture2D.FromStream(GraphicsDevice, mstreamimage);
 
 					Rectangle mrect = new Rectangle(0, 0, diskTexture.Width, diskTexture.Height); //mrect connects with diskTexture
 					Color[] thiscolor1 = new Color[diskTexture.Width * diskTexture.Height]; //thiscolor1 matches up to texture2D overlay
@@ -805,6 +808,7 @@ namespace MeoMotion
 					diskTexture.GetData<Color>(0, mrect, thiscolor1, 0, thiscolor1.Length); //grab diskTexture.Width * diskTexture.Height
 
 					CopyImageData(ref thiscolor1, mrect, ref combo_data, Vector2.Zero, diskTexture.Width, combo_image_width); //copyimagedata(total_storage, number_segment, overlay)
+					diskTexture.Dispose();
 
 					//now add to combosheet, the other animation
 
@@ -820,9 +824,9 @@ namespace MeoMotion
 
 				// The PNG is overwritten before the data file is rewritten. If a later step fails,
 				// the image and the data no longer match.
-				FileStream mstream2 = new System.IO.FileStream(combo_filename, System.IO.FileMode.Create);
-				comboTex.SaveAsPng(mstream2, comboTex.Width, comboTex.Height);
-				mstream2.Close();
+				using (FileStream mstream2 = new System.IO.FileStream(combo_filename, System.IO.FileMode.Create))
+					comboTex.SaveAsPng(mstream2, comboTex.Width, comboTex.Height);
+				comboTex.Dispose();
 
 				using (System.IO.StreamReader sr2 = new System.IO.StreamReader(backupcopy))
 				{
@@ -1039,9 +1043,8 @@ namespace MeoMotion
 						int key_count3old = 0;
 
 						change_back_to_start = false;
-						// Animations written here are numbered after the last sheet read. That is
-						// because seen_animation_count was last reset at that sheet's
-						// SPRITESHEET_FILENAME.
+						// The added sheet's animations restart at 0, as every sheet's do in this path.
+						seen_animation_count = 0;
 						sw.WriteLine("ANIMATION_NAME," + animation_name);
 						sw.WriteLine("ANIMATION_NUMBER," + seen_animation_count);
 						seen_animation_count++;

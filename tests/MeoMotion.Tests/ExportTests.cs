@@ -178,9 +178,40 @@ namespace MeoMotion.Tests
             Assert.Contains("SPRITESHEET_FILENAME," + png, lines);
             Assert.Equal(new[] { "PART_RECTANGLE,0,0,40,20", "PART_RECTANGLE,40,0,20,10", "PART_RECTANGLE,61,0,40,20", "PART_RECTANGLE,101,0,20,10" },
                 lines.Where(l => l.StartsWith("PART_RECTANGLE,")));
+            // Each sheet numbers its animations from 0.
+            Assert.Equal(new[] { "ANIMATION_NUMBER,0", "ANIMATION_NUMBER,1", "ANIMATION_NUMBER,0", "ANIMATION_NUMBER,1" },
+                lines.Where(l => l.StartsWith("ANIMATION_NUMBER,")));
             Color[] c = new Color[121 * 20];
             using (FileStream fs = File.OpenRead(combo)) { Texture2D.FromStream(g.GraphicsDevice, fs).GetData(c); }
             Assert.Equal(new[] { Color.Red, Color.Transparent, Color.Blue, Color.Blue }, new[] { c[0], c[60], c[61], c[121 * 20 - 1] });
+        }
+
+        [Fact]
+        public void Combine_past_4096_keeps_the_export_file_and_a_base_image_that_does_not_load_is_let_go()
+        {
+            TestGame g = new TestGame();
+            string folder = TestGame.TempFolder();
+            g.Click(640, 320);
+            Project(g, folder, "hero", Color.Red);
+            string txt = Path.Combine(folder, "other_anim.txt");
+            string other = "SPRITESHEET_FILENAME," + Path.Combine(folder, "other.png") + "\nTOTAL_NUM_PARTS,1\nROOT_INDEX,0\n" +
+                "TOTAL_ANIMATIONS,0\nPART_INDEX,0\nPART_NAME,big\nPART_RECTANGLE,0,0,{0},{1}\nEND_ANIMATION_DATA\n";
+            // Fits neither beside nor below the parts in the file; then a combined image whose
+            // row is full and whose parts reach down to 4080, where the sheet would go below.
+            foreach (string content in new[] { string.Format(other, 4090, 4090),
+                "COMBO_FILENAME," + Path.Combine(folder, "combo.png") + ",4050,0,1,0,3\n" + string.Format(other, 4049, 4080) })
+            {
+                File.WriteAllText(txt, content);
+                ExportMenu(g, 1, txt);
+                Assert.Equal("Unable to combine images. Ensure images will fit on 4096x4096 max size.", g.str_report);
+                Assert.Equal(content, File.ReadAllText(txt));
+                g.Click(640, 680);
+            }
+
+            File.WriteAllText(Path.Combine(folder, "other.png"), "not an image");
+            File.WriteAllText(txt, string.Format(other, 10, 10));
+            Assert.ThrowsAny<Exception>(() => ExportMenu(g, 1, txt));
+            using (new FileStream(Path.Combine(folder, "other.png"), FileMode.Open, FileAccess.Read, FileShare.None)) { }
         }
     }
 }
