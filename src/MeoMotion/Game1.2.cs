@@ -949,9 +949,11 @@ namespace MeoMotion
                             text.Color = Color.Green;
                             input_action = return_to;
                         }
-                        if (last_action == intype.animation_editor)
+                        // return_to is the editor that DONE goes back to: the part editor, or
+                        // the animation editor and its box modes.
+                        if (return_to != intype.arrange_parts)
                             DrawAnimatedCharacter(is_panning);
-                        if (last_action == intype.arrange_parts)
+                        if (return_to == intype.arrange_parts)
                             DrawParts(is_panning);
                         break;
 
@@ -975,9 +977,11 @@ namespace MeoMotion
                             text.Color = Color.Green;
                             input_action = return_to;
                         }
-                        if (last_action == intype.animation_editor)
+                        // return_to is the editor that DONE goes back to: the part editor, or
+                        // the animation editor and its box modes.
+                        if (return_to != intype.arrange_parts)
                             DrawAnimatedCharacter(is_panning);
-                        if (last_action == intype.arrange_parts)
+                        if (return_to == intype.arrange_parts)
                             DrawParts(is_panning);
                         break;
 

@@ -127,6 +127,22 @@ namespace MeoMotion.Tests
             Assert.Equal(intype.animation_editor, g.input_action);
             Assert.False(g.background_loaded);
             Assert.Equal(Vector2.Zero, g.backPos);
+
+            // Imported in the animation editor, it stays for the part editor, whose parts are
+            // drawn (the arm found under the mouse) while Shift+B moves it.
+            g.Frame(90, 10);
+            g.Click(90, 10);                    // Tools
+            g.Frame(100, 55);
+            g.Click(100, 55);                   // Import Background
+            g.FinishDialog(g.image_filename);
+            g.Click(640, 680);                  // DONE
+            g.Frame(1040, 558);
+            g.Click(1040, 558);                 // Move Parts
+            Assert.Equal(intype.arrange_parts, g.input_action);
+            g.Press(Keys.LeftShift, Keys.B);
+            Assert.Equal(intype.position_background, g.input_action);
+            g.Frame(140, 70);
+            Assert.Equal(1, g.hovering_over);
         }
 
         [Fact]
