@@ -95,11 +95,10 @@ namespace MeoMotion
 		{
 			CalculateActiveKeyCount();
 
-			// With no active key this returns before clearing, so the sorted list and last_key
-			// keep their earlier values.
-			if (active_key_count < 1) { return; }
-
 			sorted_active_box_keys.Clear();
+
+			// With no active key the sorted list stays empty and last_key keeps its earlier value.
+			if (active_key_count < 1) { return; }
 
 			bool first_key_defined = false;
 			int latest_key_id = 0;
