@@ -296,11 +296,10 @@ namespace MeoMotion
                         done = false;
                         if (BackgroundFileName.Length > 0)
                         {
-                            // The stream is closed right after the texture is created so the image
-                            // file is not kept locked while the editor runs.
-                            FileStream fileStream = new FileStream(BackgroundFileName, FileMode.Open);
-                            backgroundTex = Texture2D.FromStream(this.GraphicsDevice, fileStream);
-                            fileStream.Close();
+                            // The stream is closed right after the texture is created, or when
+                            // the image fails to load, so the file is not kept locked.
+                            using (FileStream fileStream = new FileStream(BackgroundFileName, FileMode.Open))
+                                backgroundTex = Texture2D.FromStream(this.GraphicsDevice, fileStream);
 
                             background_loaded = true;
                             input_action = intype.position_background;
@@ -329,9 +328,12 @@ namespace MeoMotion
                             {
                                 input_action = intype.load_sheet;
                             }
-                            done = true;
-                            input_action = intype.wait_for_filename;
-                            fileStr = image_filename;
+                            else
+                            {
+                                done = true;
+                                input_action = intype.wait_for_filename;
+                                fileStr = image_filename;
+                            }
                         }
                     }
 
@@ -362,9 +364,8 @@ namespace MeoMotion
                         }
                         else
                         {
-                            FileStream fileStream = new FileStream(image_filename, FileMode.Open);
-                            sheetTex = Texture2D.FromStream(this.GraphicsDevice, fileStream);
-                            fileStream.Close();
+                            using (FileStream fileStream = new FileStream(image_filename, FileMode.Open))
+                                sheetTex = Texture2D.FromStream(this.GraphicsDevice, fileStream);
 
                             // Hierarchy selection is cleared because no part has a parent yet in a
                             // freshly loaded sheet.
@@ -376,8 +377,8 @@ namespace MeoMotion
                             using (StreamReader SR = new StreamReader(txtFile))
                             {
                                 // Every line in the file becomes one part, filled in order from
-                                // cnt; a line without "=" or with fewer than four integers throws
-                                // during parsing.
+                                // cnt; a blank line is skipped, and a line without "=" or with fewer
+                                // than four integers throws during parsing.
                                 while (SR.EndOfStream == false)
                                 {
                                     parts[cnt].alpha = 1;
@@ -399,8 +400,10 @@ namespace MeoMotion
                                     // Text left of "=" is the part name, and the right side holds
                                     // four space-separated integers: x, y, width, height in sheet
                                     // pixels.
-                                    string[] sp = SR.ReadLine().Split('=');
-                                    string[] str_rect = sp[1].Trim().Split(' ');
+                                    string line = SR.ReadLine();
+                                    if (line.Trim().Length == 0) { continue; }
+                                    string[] sp = line.Split('=');
+                                    string[] str_rect = sp[1].Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 
                                     parts[cnt].name = sp[0].Trim();
 
@@ -838,13 +841,14 @@ namespace MeoMotion
 
                                         // The child is appended at position num_children, so the
                                         // array fills from index 0 upward.
-                                        parts[current_parent].child_list[parts[current_parent].num_children] = hovering_over;
-                                        parts[current_parent].num_children += 1;
-
-                                        if ((parts[current_parent].num_children - 1) >= MAX_CHILDREN)
+                                        if (parts[current_parent].num_children >= MAX_CHILDREN)
                                         {
                                             Console.WriteLine("warning: exceeded max children");
-                                            parts[current_parent].num_children -= 1;
+                                        }
+                                        else
+                                        {
+                                            parts[current_parent].child_list[parts[current_parent].num_children] = hovering_over;
+                                            parts[current_parent].num_children += 1;
                                         }
 
                                         // The new child becomes the parent for the next click,
@@ -1584,15 +1588,18 @@ namespace MeoMotion
                         reset_clicks();
                         targ_snd.Play(0.7f, 0.0f, 0.0f);
                         // An unattached part is linked as a child of the root and made fully
-                        // visible.
+                        // visible, while the root's child list has room.
                         if (parts[idx].parent < 0)
                         {
-                            parts[idx].parent = root_select;
+                            if (parts[root_select].num_children < MAX_CHILDREN)
+                            {
+                                parts[idx].parent = root_select;
 
-                           parts[root_select].child_list[parts[root_select].num_children] = idx;
-                            parts[root_select].num_children += 1;
+                                parts[root_select].child_list[parts[root_select].num_children] = idx;
+                                parts[root_select].num_children += 1;
 
-                            pose[idx].alpha = 1;
+                                pose[idx].alpha = 1;
+                            }
                         }
                         else
                         {
@@ -1711,7 +1718,8 @@ namespace MeoMotion
                         idx = FindRectWithMouse(pan);
                         i_red = idx;
 
-                        if (idx >= 0 && leftClick == true)
+                        // A part cannot be its own parent.
+                        if (idx >= 0 && idx != isolated_part && leftClick == true)
                         {
                             reset_clicks();
                             targ_snd.Play(0.7f, 0.0f, 0.0f);
@@ -1786,13 +1794,14 @@ namespace MeoMotion
 
                                         parts[hovering_over].parent = current_parent;   // attachment made of child to each parent
 
-                                        parts[current_parent].child_list[parts[current_parent].num_children] = hovering_over;
-                                        parts[current_parent].num_children += 1;
-
-                                        if ((parts[current_parent].num_children - 1) >= MAX_CHILDREN)
+                                        if (parts[current_parent].num_children >= MAX_CHILDREN)
                                         {
                                             Console.WriteLine("warning: exceeded max children");
-                                            parts[current_parent].num_children -= 1;
+                                        }
+                                        else
+                                        {
+                                            parts[current_parent].child_list[parts[current_parent].num_children] = hovering_over;
+                                            parts[current_parent].num_children += 1;
                                         }
 
                                         current_parent = hovering_over;

@@ -84,6 +84,33 @@ namespace MeoMotion.Tests
         }
 
         [Fact]
+        public void Set_Parent_keeps_a_part_from_itself_and_Add_Remove_from_a_full_root()
+        {
+            TestGame g = Skeleton();
+            g.Frame(90, 10);
+            g.Click(90, 10);                    // Tools
+            g.Frame(100, 33);
+            g.Click(100, 33);                   // Set Parent
+            Assert.Equal(intype.set_parent, g.input_action);
+            g.Frame(112, 36);
+            g.Click(112, 36);                   // the hand on the sheet, twice
+            g.Click(112, 36);
+            Assert.Equal(1, g.parts[2].parent);
+            Assert.Equal(intype.set_parent, g.input_action);
+            g.Press(Keys.Escape);
+
+            g.parts[0].num_children = Game1.MAX_CHILDREN;
+            g.Frame(40, 588);
+            g.Click(40, 588);                   // Part Options
+            g.Frame(30, 528);
+            g.Click(30, 528);                   // Add/Remove
+            Assert.Equal(intype.part_visibility, g.input_action);
+            g.Frame(144, 36);
+            g.Click(144, 36);                   // the unlinked part
+            Assert.Equal(-1, g.parts[3].parent);
+        }
+
+        [Fact]
         public void Keys_are_removed_moved_and_copied_and_each_change_undone()
         {
             TestGame g = Skeleton();

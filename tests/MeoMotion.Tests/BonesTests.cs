@@ -64,5 +64,25 @@ namespace MeoMotion.Tests
             Assert.Equal(0, g.parts[3].num_children);
             Assert.Equal(-1, g.parts[3].parent);
         }
+
+        [Fact]
+        public void A_full_child_list_takes_no_more_children_in_the_bones_editor_or_the_connection_map()
+        {
+            TestGame g = ArrangeTests.LoadSheet();
+            g.Click(1030, 660);
+            ClickPart(g, 50, 95);
+            g.parts[0].num_children = Game1.MAX_CHILDREN;
+            ClickPart(g, 140, 70);
+            Assert.Equal(0, g.parts[1].parent);
+            Assert.Equal(Game1.MAX_CHILDREN, g.parts[0].num_children);
+
+            g.Click(600, 500);
+            g.Click(40, 590);
+            Assert.Equal(intype.connection_mapper, g.input_action);
+            ClickPart(g, 50, 95);
+            ClickPart(g, 195, 35);
+            Assert.Equal(0, g.parts[2].parent);
+            Assert.Equal(Game1.MAX_CHILDREN, g.parts[0].num_children);
+        }
     }
 }

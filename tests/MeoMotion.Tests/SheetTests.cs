@@ -39,7 +39,7 @@ namespace MeoMotion.Tests
         public void Loaded_sheet_is_cut_into_parts_from_its_txt()
         {
             TestGame g = LoadSheet(Path.Combine(TestGame.TempFolder(), "hero.png"),
-                "head = 0 0 100 80\nbody = 120 0 80 120\nlegs = 10 130 280 60\n");
+                "head = 0 0 100 80\n\nbody = 120  0 80 120\nlegs = 10 130 280 60\n");
 
             Assert.Equal(intype.set_pivot_points, g.input_action);
             Assert.Equal(3, g.cnt);
@@ -49,6 +49,26 @@ namespace MeoMotion.Tests
             Assert.Equal(new Vector2(40, 60), g.parts[1].pivot);
             Assert.Equal(new Vector2(120 - 640, 0 - 360 + 20), g.parts[1].offset);
             Assert.Equal(new Vector2(140, 30), g.parts[2].pivot);
+        }
+
+        [Fact]
+        public void An_image_that_does_not_load_is_let_go_as_a_sheet_or_a_background()
+        {
+            string broken = Path.Combine(TestGame.TempFolder(), "broken.png");
+            File.WriteAllText(broken, "not an image");
+            File.WriteAllText(Path.ChangeExtension(broken, ".txt"), "head = 0 0 10 10\n");
+            TestGame g = new TestGame();
+            g.Click(640, 320);
+            Assert.ThrowsAny<Exception>(() => g.FinishDialog(broken));
+            using (new FileStream(broken, FileMode.Open, FileAccess.Read, FileShare.None)) { }
+
+            g = ArrangeTests.LoadSheet();
+            g.Frame(90, 10);
+            g.Click(90, 10);                    // Tools
+            g.Frame(100, 30);
+            g.Click(100, 30);                   // Import Background
+            Assert.ThrowsAny<Exception>(() => g.FinishDialog(broken));
+            using (new FileStream(broken, FileMode.Open, FileAccess.Read, FileShare.None)) { }
         }
 
         [Fact]
