@@ -87,26 +87,20 @@ namespace MeoMotion.Tests
         public void Set_Parent_keeps_a_part_from_itself_and_Add_Remove_from_a_full_root()
         {
             TestGame g = Skeleton();
-            g.Frame(90, 10);
-            g.Click(90, 10);                    // Tools
-            g.Frame(100, 33);
-            g.Click(100, 33);                   // Set Parent
+            g.HoverClick(90, 10);               // Tools
+            g.HoverClick(100, 33);              // Set Parent
             Assert.Equal(intype.set_parent, g.input_action);
-            g.Frame(112, 36);
-            g.Click(112, 36);                   // the hand on the sheet, twice
+            g.HoverClick(112, 36);              // the hand on the sheet, twice
             g.Click(112, 36);
             Assert.Equal(1, g.parts[2].parent);
             Assert.Equal(intype.set_parent, g.input_action);
             g.Press(Keys.Escape);
 
             g.parts[0].num_children = Game1.MAX_CHILDREN;
-            g.Frame(40, 588);
-            g.Click(40, 588);                   // Part Options
-            g.Frame(30, 528);
-            g.Click(30, 528);                   // Add/Remove
+            g.HoverClick(40, 588);              // Part Options
+            g.HoverClick(30, 528);              // Add/Remove
             Assert.Equal(intype.part_visibility, g.input_action);
-            g.Frame(144, 36);
-            g.Click(144, 36);                   // the unlinked part
+            g.HoverClick(144, 36);              // the unlinked part
             Assert.Equal(-1, g.parts[3].parent);
         }
 
@@ -146,14 +140,11 @@ namespace MeoMotion.Tests
         public void File_Exit_is_cancelled_back_to_the_editor_and_End_scales_children_with_their_parent()
         {
             TestGame g = Skeleton();
-            g.Frame(30, 10);
-            g.Click(30, 10);                    // File
+            g.HoverClick(30, 10);               // File
             Assert.Equal(intype.file_menu_mode, g.input_action);
-            g.Frame(100, 135);
-            g.Click(100, 135);                  // Exit
+            g.HoverClick(100, 135);             // Exit
             Assert.Equal(intype.exit_verify, g.input_action);
-            g.Frame(640, 400);
-            g.Click(640, 400);                  // [CANCEL]
+            g.HoverClick(640, 400);             // [CANCEL]
             Assert.Equal(intype.animation_editor, g.input_action);
 
             g.Press(Keys.End);

@@ -87,8 +87,7 @@ namespace MeoMotion.Tests
             g.Frame(170, 200, true, false, Keys.LeftControl);
             g.Frame(170, 200, false, false, Keys.LeftControl);
             g.Frame(100, 100, true, false, Keys.LeftControl);
-            g.Frame(130, 100);
-            g.Click(130, 100);
+            g.HoverClick(130, 100);
             Assert.Equal(intype.arrange_parts, g.input_action);
             Assert.Equal(body + new Vector2(30, 0), g.parts[0].offset);
             Undo(g);
@@ -101,10 +100,8 @@ namespace MeoMotion.Tests
         public void Background_is_imported_moved_resized_and_removed_on_leaving_for_animation()
         {
             TestGame g = LoadSheet();
-            g.Frame(90, 10);
-            g.Click(90, 10);                    // Tools
-            g.Frame(100, 30);
-            g.Click(100, 30);                   // Import Background
+            g.HoverClick(90, 10);               // Tools
+            g.HoverClick(100, 30);              // Import Background
             g.FinishDialog(g.image_filename);
             Assert.Equal(intype.position_background, g.input_action);
             g.Frame(400, 300, true);
@@ -115,29 +112,24 @@ namespace MeoMotion.Tests
             g.Frame(400, 300, false, true);
             g.Frame(500, 350, false, true);
             g.Frame(500, 350);
-            g.Frame(640, 680);
-            g.Click(640, 680);                  // DONE
+            g.HoverClick(640, 680);             // DONE
             Assert.Equal(intype.arrange_parts, g.input_action);
             Assert.True(g.background_loaded);
             Assert.Equal(new Vector2(50, 20), g.backPos);
             Assert.Equal(new Vector2(2, 1.5f), g.backScale);
 
-            g.Frame(1060, 628);
-            g.Click(1060, 628);                 // Animation
+            g.HoverClick(1060, 628);            // Animation
             Assert.Equal(intype.animation_editor, g.input_action);
             Assert.False(g.background_loaded);
             Assert.Equal(Vector2.Zero, g.backPos);
 
             // Imported in the animation editor, it stays for the part editor, whose parts are
             // drawn (the arm found under the mouse) while Shift+B moves it.
-            g.Frame(90, 10);
-            g.Click(90, 10);                    // Tools
-            g.Frame(100, 55);
-            g.Click(100, 55);                   // Import Background
+            g.HoverClick(90, 10);               // Tools
+            g.HoverClick(100, 55);              // Import Background
             g.FinishDialog(g.image_filename);
             g.Click(640, 680);                  // DONE
-            g.Frame(1040, 558);
-            g.Click(1040, 558);                 // Move Parts
+            g.HoverClick(1040, 558);            // Move Parts
             Assert.Equal(intype.arrange_parts, g.input_action);
             g.Press(Keys.LeftShift, Keys.B);
             Assert.Equal(intype.position_background, g.input_action);

@@ -27,8 +27,8 @@ namespace MeoMotion.Tests
         // Opens the Tools list and clicks its entry in this row (Create BBox 2, Edit BBox 4).
         static void Tools(TestGame g, int row)
         {
-            ClickAt(g, 90, 10);
-            ClickAt(g, 100, 33 + 22 * row);
+            g.HoverClick(90, 10);
+            g.HoverClick(100, 33 + 22 * row);
         }
 
         static void Drag(TestGame g, int x1, int y1, int x2, int y2)
@@ -39,12 +39,6 @@ namespace MeoMotion.Tests
             g.Frame(x2, y2);
         }
 
-        static void ClickAt(TestGame g, int x, int y)
-        {
-            g.Frame(x, y);
-            g.Click(x, y);
-        }
-
         [Fact]
         public void A_box_keyed_at_0_and_1000_is_halfway_at_500_and_can_be_renamed()
         {
@@ -52,20 +46,20 @@ namespace MeoMotion.Tests
             Tools(g, 2);
             Assert.Equal(intype.create_bbox, g.input_action);
             Drag(g, 600, 300, 700, 400);
-            ClickAt(g, 640, 540);                       // ADD NEXT KEY
+            g.HoverClick(640, 540);                  // ADD NEXT KEY
             g.Press(Keys.A); g.Press(Keys.R); g.Press(Keys.M); g.Press(Keys.Enter);
             Assert.Equal(intype.add_bbox_frame, g.input_action);
-            ClickAt(g, g.keyControl.KeyToX(1000), 678);
+            g.HoverClick(g.keyControl.KeyToX(1000), 678);
             Drag(g, 700, 400, 900, 450);
-            ClickAt(g, 640, 555);                       // ALL DONE
+            g.HoverClick(640, 555);                  // ALL DONE
             Assert.Equal(intype.animation_editor, g.input_action);
 
-            ClickAt(g, g.keyControl.KeyToX(500), 678);
+            g.HoverClick(g.keyControl.KeyToX(500), 678);
             Assert.Equal(500, g.keyControl.current_key);
             Assert.Equal(new Rectangle(650, 330, 150, 75), g.last_drawn_midbox);
 
             Tools(g, 4);
-            ClickAt(g, 60, 452);                        // RENAME
+            g.HoverClick(60, 452);                   // RENAME
             g.Press(Keys.Back); g.Press(Keys.L); g.Press(Keys.Enter);
             Bbox box = Game1.box_anims[0].bboxes[0];
             Assert.Equal("arl", box.name);
@@ -79,12 +73,12 @@ namespace MeoMotion.Tests
             TestGame g = Editor();
             Tools(g, 2);
             Drag(g, 600, 300, 700, 400);
-            ClickAt(g, 640, 540);                       // ADD NEXT KEY
+            g.HoverClick(640, 540);                  // ADD NEXT KEY
             g.Press(Keys.A); g.Press(Keys.Enter);
-            ClickAt(g, 363, 624);                       // ">" of the slot row
-            ClickAt(g, g.keyControl.KeyToX(1000), 678);
+            g.HoverClick(363, 624);                  // ">" of the slot row
+            g.HoverClick(g.keyControl.KeyToX(1000), 678);
             Drag(g, 700, 400, 900, 450);
-            ClickAt(g, 640, 555);                       // ALL DONE
+            g.HoverClick(640, 555);                  // ALL DONE
 
             Assert.Equal(intype.animation_editor, g.input_action);
             Assert.Equal(0, Game1.animation_number);
@@ -105,20 +99,20 @@ namespace MeoMotion.Tests
             g.selected_bbox_anim = 0;
             Tools(g, 4);
 
-            ClickAt(g, g.keyControl.KeyToX(400), 678);  // picks key 400, scrubs there
+            g.HoverClick(g.keyControl.KeyToX(400), 678); // picks key 400, scrubs there
             g.Press(Keys.Delete);
             Assert.False(box.box_keys[400].active);
             Assert.Equal(1000, box.box_keys[0].next_key);
             Assert.Equal(0, box.box_keys[1000].prev_key);
             Assert.Equal(new Rectangle(400, 0, 50, 10), g.last_drawn_midbox);
 
-            ClickAt(g, g.keyControl.KeyToX(0), 678);
+            g.HoverClick(g.keyControl.KeyToX(0), 678);
             g.Press(Keys.Back);
             Assert.Equal(1000, box.first_key);
             Assert.Equal(1000, box.box_keys[1000].prev_key);
 
             // The last key stays: the Tools list removes whole boxes.
-            ClickAt(g, g.keyControl.KeyToX(1000), 678);
+            g.HoverClick(g.keyControl.KeyToX(1000), 678);
             g.Press(Keys.Delete);
             Assert.True(box.box_keys[1000].active);
         }

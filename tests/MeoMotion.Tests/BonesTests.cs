@@ -5,13 +5,6 @@ namespace MeoMotion.Tests
 {
     public class BonesTests
     {
-        static void ClickPart(TestGame g, int x, int y)
-        {
-            // Hover first: the editor finds the part under the mouse while drawing.
-            g.Frame(x, y);
-            g.Click(x, y);
-        }
-
         static int[] Children(TestGame g, int part)
         {
             return g.parts[part].child_list[..g.parts[part].num_children];
@@ -23,12 +16,12 @@ namespace MeoMotion.Tests
             TestGame g = ArrangeTests.LoadSheet();
             g.Click(1030, 660);
             Assert.Equal(intype.edit_bones, g.input_action);
-            ClickPart(g, 50, 95);
-            ClickPart(g, 140, 70);
-            ClickPart(g, 195, 35);
+            g.HoverClick(50, 95);
+            g.HoverClick(140, 70);
+            g.HoverClick(195, 35);
             g.Click(600, 500);
-            ClickPart(g, 50, 95);
-            ClickPart(g, 225, 50);
+            g.HoverClick(50, 95);
+            g.HoverClick(225, 50);
             Assert.Equal(0, g.root_select);
             Assert.Equal(new[] { -1, 0, 1, 0 }, new[] { g.parts[0].parent, g.parts[1].parent, g.parts[2].parent, g.parts[3].parent });
             Assert.Equal(new[] { 1, 3 }, Children(g, 0));
@@ -51,11 +44,11 @@ namespace MeoMotion.Tests
             g.Click(1030, 660);
             g.Click(40, 590);
             Assert.Equal(intype.connection_mapper, g.input_action);
-            ClickPart(g, 50, 95);
-            ClickPart(g, 140, 70);
+            g.HoverClick(50, 95);
+            g.HoverClick(140, 70);
             g.Click(600, 500);
-            ClickPart(g, 50, 95);
-            ClickPart(g, 195, 35);
+            g.HoverClick(50, 95);
+            g.HoverClick(195, 35);
             g.Press(Keys.Escape);
 
             Assert.Equal(intype.edit_bones, g.input_action);
@@ -70,17 +63,17 @@ namespace MeoMotion.Tests
         {
             TestGame g = ArrangeTests.LoadSheet();
             g.Click(1030, 660);
-            ClickPart(g, 50, 95);
+            g.HoverClick(50, 95);
             g.parts[0].num_children = Game1.MAX_CHILDREN;
-            ClickPart(g, 140, 70);
+            g.HoverClick(140, 70);
             Assert.Equal(0, g.parts[1].parent);
             Assert.Equal(Game1.MAX_CHILDREN, g.parts[0].num_children);
 
             g.Click(600, 500);
             g.Click(40, 590);
             Assert.Equal(intype.connection_mapper, g.input_action);
-            ClickPart(g, 50, 95);
-            ClickPart(g, 195, 35);
+            g.HoverClick(50, 95);
+            g.HoverClick(195, 35);
             Assert.Equal(0, g.parts[2].parent);
             Assert.Equal(Game1.MAX_CHILDREN, g.parts[0].num_children);
         }

@@ -68,8 +68,7 @@ namespace MeoMotion.Tests
 
             g.Press(Keys.LeftControl, Keys.K);
             g.Click(640, 690);                  // COLOR only
-            g.Frame(16, 68);
-            g.Click(16, 68);
+            g.HoverClick(16, 68);
             g.Click(140, 678);
             g.Click(1140, 678);
             Assert.Equal(0.5f, g.keys[2, 500].red);

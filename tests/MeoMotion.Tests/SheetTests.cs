@@ -63,10 +63,8 @@ namespace MeoMotion.Tests
             using (new FileStream(broken, FileMode.Open, FileAccess.Read, FileShare.None)) { }
 
             g = ArrangeTests.LoadSheet();
-            g.Frame(90, 10);
-            g.Click(90, 10);                    // Tools
-            g.Frame(100, 30);
-            g.Click(100, 30);                   // Import Background
+            g.HoverClick(90, 10);               // Tools
+            g.HoverClick(100, 30);              // Import Background
             Assert.ThrowsAny<Exception>(() => g.FinishDialog(broken));
             using (new FileStream(broken, FileMode.Open, FileAccess.Read, FileShare.None)) { }
         }

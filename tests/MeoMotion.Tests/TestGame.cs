@@ -69,6 +69,16 @@ namespace MeoMotion.Tests
         }
 
         /// <summary>
+        /// The mouse moved there, then a click: the editor finds what is under the mouse while
+        /// drawing, so hover comes first.
+        /// </summary>
+        internal void HoverClick(int x, int y)
+        {
+            Frame(x, y);
+            Click(x, y);
+        }
+
+        /// <summary>
         /// A key pressed and let go.
         /// </summary>
         internal void Press(params Keys[] keys)

@@ -125,8 +125,7 @@ namespace MeoMotion.Tests
         internal static void Swap(TestGame g, int idx)
         {
             g.Click(20, 590);
-            g.Frame(680, 360);
-            g.Click(680, 360);
+            g.HoverClick(680, 360);
             Assert.Equal(intype.swap_parts2, g.input_action);
             g.Click(16 + 32 * (idx % 2), 36 + 32 * (idx / 2));
             Assert.Equal(intype.animation_editor, g.input_action);
